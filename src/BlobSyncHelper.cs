@@ -207,7 +207,7 @@ namespace HT_Mate
                     // Strips "/" plus the file name from the blob path to get the folder. The
                     // replace hits every match, so a directory with the same name as the file is
                     // also cut.
-                    var tstr = @"records/" + IES5.localPath2Blob(localFileFullPathList[0], classID, true);
+                    var tstr = @"records/" + HT_Remote.IES5.localPath2Blob(localFileFullPathList[0], classID, true);
                     blobFdr = tstr.Replace("/" + fi.Name, "");
                 }
             }
@@ -258,7 +258,7 @@ namespace HT_Mate
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
             FileInfo fi = new FileInfo(localFileFullPath);
-            var blobFileName = IES5.localPath2Blob(localFileFullPath, classID, true);
+            var blobFileName = HT_Remote.IES5.localPath2Blob(localFileFullPath, classID, true);
             AzureClient azureClient = new AzureClient();
             bool isSyncSuccess = false;
             isSyncSuccess = await azureClient.UploadBlobAsync(
@@ -279,7 +279,7 @@ namespace HT_Mate
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
             FileInfo fi = new FileInfo(localFileFullPath);
-            var blobFileName = IES5.localPath2Blob(localFileFullPath, classID, true);
+            var blobFileName = HT_Remote.IES5.localPath2Blob(localFileFullPath, classID, true);
             BlobSyncer.SyncLocal2blob(guid,
                                 blob_uri_teacher,
                                 blob_sas_teacher,
@@ -309,7 +309,7 @@ namespace HT_Mate
 
             // A local mover is used here, so cancelDiversityPush cannot stop this upload.
             AzureDataMovement azureDataMove = new AzureDataMovement();
-            string blobFdr = blobFolder + "/" + IES5.localPath2Blob(localFolderPath, classID, true);
+            string blobFdr = blobFolder + "/" + HT_Remote.IES5.localPath2Blob(localFolderPath, classID, true);
             isSyncSuccess = await azureDataMove.UploadDirectoryAsync(blob_uri_teacher, blob_sas_teacher, blobFdr, localFolderPath, null, true);
 
             return isSyncSuccess;
@@ -363,7 +363,7 @@ namespace HT_Mate
             else
                 blobFolder = blobFolder + "/" + blobFilePath;
 
-            var localFilePath = IES5.blobPath2Local(blobFolder, examFolder);
+            var localFilePath = HT_Remote.IES5.blobPath2Local(blobFolder, examFolder);
             if (useTempBlob)
             {
                 // The local path has to be worked out without the temp prefix. The marker ties the
@@ -373,7 +373,7 @@ namespace HT_Mate
                 {
                     var bi = "!@#$%" + blobFolder;
                     var bifix = bi.Replace("!@#$%" + tmpBlobFdr, "");
-                    localFilePath = IES5.blobPath2Local(bifix, examFolder);
+                    localFilePath = HT_Remote.IES5.blobPath2Local(bifix, examFolder);
                 }
             }
 

@@ -450,7 +450,7 @@ namespace HT_Mate
                             si.blobFileNameList = new List<string>();
                             foreach (string localfile in si.localFileFullPathList)
                             {
-                                string blobFileName = IES5.localPath2Blob(localfile, si.ClassID);
+                                string blobFileName = HT_Remote.IES5.localPath2Blob(localfile, si.ClassID);
                                 si.blobFileNameList.Add(blobFileName);
                                 isSyncSuccess = await azureClient.UploadBlobAsync(si.blob_uri, si.blob_sas, si.blobFolder, blobFileName, localfile);
                                 if (isSyncSuccess)
@@ -503,7 +503,7 @@ namespace HT_Mate
                             bool isSuccess = false;
                             // The blob target is the given folder plus the mapped local folder
                             // path, so the local folder name is kept under blobFolder.
-                            blobFdr = siBak.blobFolder + "/" + IES5.localPath2Blob(siBak.localFolder, siBak.ClassID);       //將此原本的敘述換成這行, sync/upload 才 OK.
+                            blobFdr = siBak.blobFolder + "/" + HT_Remote.IES5.localPath2Blob(siBak.localFolder, siBak.ClassID);       //將此原本的敘述換成這行, sync/upload 才 OK.
                             isSuccess = await azureDataMove.UploadDirectoryAsync(siBak.blob_uri, siBak.blob_sas, blobFdr, siBak.localFolder);
                             if (isSuccess)
                             {
@@ -529,7 +529,7 @@ namespace HT_Mate
 
                                 // Downloads into a subfolder named after the last segment of the
                                 // blob folder, not straight into localFolder.
-                                string targetFDR = Path.Combine(si.localFolder, IES5.getBlobButtomFolder(si.blobFolder));
+                                string targetFDR = Path.Combine(si.localFolder, HT_Remote.IES5.getBlobButtomFolder(si.blobFolder));
                                 Directory.CreateDirectory(targetFDR);
 
                                 await azureClient.DownloadFolderSemAsync(siBak.blob_uri, siBak.blob_sas, siBak.blobFolder, targetFDR);

@@ -28,7 +28,7 @@ namespace HT_Mate {
         }
 
         public bool isLocalClass() {
-            return getBit(1);
+            return getBit(0);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace HT_Mate {
         }
 
         public bool isTeacherClass() {
-            return getBit(2);
+            return getBit(1);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace HT_Mate {
         }
 
         public bool isSchoolClass() {
-            return getBit(3);
+            return getBit(2);
         }
     }
 

@@ -1,4 +1,4 @@
-using HT_ARM.HiTeachLink;
+using static HT_ARM.HiTeachLink;
 using HT_Remote;
 using System;
 using System.Collections.Generic;

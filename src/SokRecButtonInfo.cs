@@ -26,7 +26,7 @@ namespace HT_Mate
         public string blob_sas { get; set; }
         public bool isSchoolBlob { get; set; }
         public string abbr { get; set; }
-        public string teammodel_id { get; set; }
+        public string teldadex_id { get; set; }
         public string blobUri { get; set; }
         public string ClassID { get; set; }
         public Guid guid { get; set; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using HT_DBTools;
-using HT_ARM.HiTeachMultiLang;
+using static HT_ARM.HiTeachMultiLang;
 
 // ies. sok share class information
 // 1. loginClass form ies to HT_Mate

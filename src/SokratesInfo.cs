@@ -16,7 +16,7 @@ namespace HT_Mate
 
         public string teacher { get; set; }
 
-        public string teammodel_id { get; set; }
+        public string teldadex_id { get; set; }
 
         public int subject { get; set; }
 

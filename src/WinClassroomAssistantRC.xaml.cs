@@ -1,7 +1,7 @@
 using HiTeach5_Activity;
 using HiTeach5_Activity.IRS;
 using HiTeach5_Activity.Manage.Class_Announce;
-using HT_ARM.HiTeachMultiLang;
+using HT_ARM;
 using HT_Share;
 using System;
 using System.Collections.Generic;

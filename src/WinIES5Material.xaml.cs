@@ -1,6 +1,6 @@
 using ght_utils;
 using HT_ARM;
-using HT_ARM.HiTeachMultiLang;
+using static HT_ARM.HiTeachMultiLang;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;

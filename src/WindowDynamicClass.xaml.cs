@@ -1,5 +1,5 @@
 using System;
-using HT_ARM.HiTeachMultiLang;
+using static HT_ARM.HiTeachMultiLang;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;

@@ -1,7 +1,7 @@
 using HiTeach5_Activity;
 using HiTeach5_Activity.IRS;
 using HiTeach5_Activity.Manage.Class_Announce;
-using HT_ARM.HiTeachMultiLang;
+using static HT_ARM.HiTeachMultiLang;
 using HT_BLL;
 using HT_Mate.Classes;
 using HT_Mate.Windows;
@@ -247,7 +247,7 @@ namespace HT_Mate
                     //groupItems
                     ucCAGrpInfoButton ucGroupBtn = new ucCAGrpInfoButton(ci.GroupsList[i - 1], new RoutedEventHandler(btnGroup_Click), false);
                     ucGroupBtn.Margin = new Thickness(leftTmp, topTmp, 0, 0);
-                    ucGroupBtn.showGrpInfo();
+                    ucGroupBtn.showGrpInfo(true);
                     ucGroupBtn.isSelect = false;
 
                     // Groups already in TeacherAssistant.BindingGroupInfoList are shown as bound

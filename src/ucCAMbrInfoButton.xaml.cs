@@ -1,5 +1,5 @@
 using HiTeach5_Activity;
-using HT_ARM.HiTeachMultiLang;
+using static HT_ARM.HiTeachMultiLang;
 using HT_Utils;
 using ProgLibUIControl;
 using System;

@@ -1390,7 +1390,7 @@ namespace HT_Mate
 
                             this.ies5Dialog.ShowMessage
                                 (mlARM.GetUIString("UISTRINGITEM005022"),
-                                 mlARM.GetUIString("UISTRINGITEM005024"));
+                                 mlARM.GetUIString("UISTRINGITEM005024"), MessageBoxButton.OK);
                         }
                         else
                         {
