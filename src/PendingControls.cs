@@ -89,10 +89,6 @@ namespace HT_Mate.Utility
         public void showWaitCover(bool show, Grid cover) { throw new NotImplementedException("Step 8"); }
     }
 
-    public class TimingTools
-    {
-        public bool isElapsedOver(int ms) { throw new NotImplementedException("Step 2"); }
-    }
 }
 
 namespace HT_Mate.Item

@@ -26,7 +26,7 @@ namespace HT_ARM
             }
         }
 
-        public static string ARFolder { get { return Path.Combine(WorkFolder, "AR"); } }
+        public static string ARFolder { get { return Path.Combine(WorkFolder, "ActivityRecords"); } }
         public static string ARMFolder { get { return Path.Combine(WorkFolder, "ARM"); } }
         public static string BRFolder { get { return Path.Combine(WorkFolder, "BR"); } }
         public static string LocalDbFolder { get { return Path.Combine(WorkFolder, "LocalDB"); } }

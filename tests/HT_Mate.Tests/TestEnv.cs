@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using HT_ARM;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace HT_Mate.Tests
 {
