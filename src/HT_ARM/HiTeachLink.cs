@@ -70,20 +70,23 @@ namespace HT_ARM
         }
 
         private static readonly object readLock = new object();
+        private static string lastJson;
 
+        /// <summary>Takes the host's record when it is new; raise: call the change handlers after it.</summary>
         private static void readRecord(bool raise)
         {
-            string json = null;
             lock (readLock)
             {
-                for (int i = 0; i < 5 && json == null; i++)
+                string json = null;
+                for (int i = 0; i < 5; i++)
                 {
-                    try { json = File.Exists(linkFile) ? File.ReadAllText(linkFile) : null; if (json == null) return; }
+                    try { if (File.Exists(linkFile)) json = File.ReadAllText(linkFile); break; }
                     catch (IOException) { System.Threading.Thread.Sleep(50); }
                 }
-                if (string.IsNullOrWhiteSpace(json)) return;
-                if (ies5Infos != null && JsonConvert.SerializeObject(ies5Infos) == JsonConvert.SerializeObject(JsonConvert.DeserializeObject<ies_set>(json))) return;
-                ies5Infos = JsonConvert.DeserializeObject<ies_set>(json);
+                if (string.IsNullOrWhiteSpace(json) || json == lastJson) return;
+                try { ies5Infos = JsonConvert.DeserializeObject<ies_set>(json); }
+                catch (JsonException) { return; }
+                lastJson = json;
                 connectSts = 20;
             }
             if (raise)
