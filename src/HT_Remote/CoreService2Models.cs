@@ -20,16 +20,14 @@ namespace HT_Remote
         public string message { get; set; }
     }
 
-    public class IES5LessonRecordResult
+    public class IES5LessonRecordResult : CoreService2Result
     {
         public int status { get; set; }
     }
 
-    public class IES5CreateLessonResult
+    public class IES5CreateLessonResult : CoreService2Result
     {
         public int status { get; set; }
-        public string error { get; set; }
-        public string message { get; set; }
     }
 
     public class sendnotifiResult : CoreService2Result
