@@ -512,7 +512,7 @@ namespace HT_Mate
                             else
                             {
                                 si.SyncStatus = 4;          //made .. 4, sync wait fail.
-                                si.exception = azureClient.LastLocalFdr2BlobSyncError;
+                                si.exception = azureDataMove.LastLocalFdr2BlobSyncError;
                                 if (si.RetryCount <= RetryLimit)
                                 {
                                     lock (_lock)
