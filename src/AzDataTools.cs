@@ -19,8 +19,7 @@ namespace HT_Mate
         private AzureDataMovement azureDataMove = new AzureDataMovement();
 
         /// <summary>
-        /// Adds up across calls and is never reset, so reusing one instance for a second push
-        /// lowers the percent that is reported.
+        /// Bytes of the current push; the percent reported is taken against it.
         /// </summary>
         private long totUlFileSize = 0;
 
@@ -48,6 +47,7 @@ namespace HT_Mate
         public async Task<List<string>> diversityPushAsync(List<string> localFileFullPathList, IProgress<int> progress = null)
         {
             string blobFdr = string.Empty;
+            totUlFileSize = 0;
             //單筆模式先獲取target folder
             foreach(var fiPath in localFileFullPathList)
             {
