@@ -10,7 +10,7 @@ namespace HT_Mate
 
     public enum EvaluationShowMode { open, execute }
 
-    public enum CAShowType { Groups }
+    public enum CAShowType { Groups, Integral, Interactive }
 
 
     public class WinMsgDialog : Window
@@ -63,22 +63,6 @@ namespace HT_Mate
         {
             this.eventData = eventData;
         }
-    }
-
-    public class WinClassroomAssistant : Window
-    {
-        public WinClassroomAssistant(CAShowType showType, ClassItem ci, string stuListId) { throw new NotImplementedException("Step 10"); }
-        public void RaiseFilePasteEvent(List<string> fileList, bool isCollate = false, ECollateType eCollateType = ECollateType.blackone, List<SimpleMemberInfo> memberInfoList = null, double scale = 1) { throw new NotImplementedException("Step 10"); }
-    }
-
-    public class ucMemberInfoButton : UserControl
-    {
-        public bool isExist { get; set; }
-        public bool isSelect { get; set; }
-
-        public ucMemberInfoButton(MemberInfo mi, RoutedEventHandler click) { throw new NotImplementedException("Step 10"); }
-        public MemberInfo getMemberInfo() { throw new NotImplementedException("Step 10"); }
-        public void resetInfo(int seatID, string name) { throw new NotImplementedException("Step 10"); }
     }
 }
 

@@ -665,8 +665,7 @@ namespace HT_Mate
 
 
                         // The spreadsheet is written only when both exam and activity summaries
-                        // were fetched; otherwise nothing is exported and the wait cursor stays
-                        // on.
+                        // were fetched; otherwise nothing is exported and the cursor is put back.
                         if (isHaveExam && isHaveActSummary)
                         {
                             Task task = new Task(() =>
@@ -685,6 +684,7 @@ namespace HT_Mate
                             });
                             task.Start();
                         }
+                        else uiCtrl.Cursor = Cursors.Arrow;
                     }
                 }
             }

@@ -84,7 +84,7 @@ namespace HT_Mate
                 mbrAreaLeft = 12;
             }
 
-            // The subscription is added on every load, and nothing here removes it.
+            // Removed in Window_Closing, so a closed window no longer takes the binding notices.
             TeacherAssistant.ReciveBinding += memberBindingHappen;
 
             var source = PresentationSource.FromVisual(this);
@@ -320,7 +320,7 @@ namespace HT_Mate
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-
+            TeacherAssistant.ReciveBinding -= memberBindingHappen;
         }
         private void Icon_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {

@@ -83,11 +83,12 @@ namespace HT_Mate {
         }
 
         /// <summary>
-        /// Fills both description blocks so one call works for the alarm and input types.
+        /// Fills every description block so one call works for the alarm, input and select types.
         /// </summary>
         public void setAlarmString(String strAlarm) {
             tbDescAlarm.Text = strAlarm;
             tbDescInput.Text = strAlarm;
+            tbDescSelect.Text = strAlarm;
         }
         public void setInputString(String strInput) {
             tbInput.Text = strInput;

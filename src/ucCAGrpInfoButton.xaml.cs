@@ -226,7 +226,7 @@ namespace HT_Mate
             if (SystemParameters.PrimaryScreenWidth <= 1100) g1.RenderTransform = new ScaleTransform(0.92, 0.92);
         }
 
-        //这个类是自定义类,为了把groupinfo传给ucCAIntegral
+        //这个类是自定义类; not raised: clicks raise HT_Mate.GroupClickEventArgs, which the panels cast to
         public class GroupClickEventArgs : RoutedEventArgs
         {
             public GroupInfo groupInfo { get; }
@@ -241,7 +241,7 @@ namespace HT_Mate
         /// </summary>
         private void Border_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            GroupClickEventArgs r = new GroupClickEventArgs(this.groupInfo);
+            HT_Mate.GroupClickEventArgs r = new HT_Mate.GroupClickEventArgs(this.groupInfo);
             Click?.Invoke(sender, r);
         }
 
@@ -263,7 +263,7 @@ namespace HT_Mate
 
         private void Grid_Drop(object sender, DragEventArgs e)
         {
-            GroupClickEventArgs r = new GroupClickEventArgs(this.groupInfo);
+            HT_Mate.GroupClickEventArgs r = new HT_Mate.GroupClickEventArgs(this.groupInfo);
             if (groupInfo.GroupID != "0")
             {
                 // isDrop stays true after a drop until a drop onto GroupID "0" resets it; plain

@@ -296,7 +296,7 @@ namespace HT_Mate
                 foreach (MemberInfo mi in ci.GroupsList[groupID - 1].MemberList)
                 {
                     extMemberInfo emi = new extMemberInfo() { mbemberInfo = mi };
-                    mi.RemoteID = ci.GroupsList[groupID - 1].Score + mi.Score;
+                    emi.ScoreWithGrp = ci.GroupsList[groupID - 1].Score + mi.Score;
                     members.Add(emi);
                 }
             }

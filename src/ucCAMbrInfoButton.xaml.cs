@@ -391,9 +391,9 @@ namespace HT_Mate
                         else if (mbrInfo.MemberAttendState == EAttendState.Off_Sick)
                             mbrInfo.MemberAttendState = EAttendState.Absent;
                         // This is a separate check after the chain. The chain never produces
-                        // Unspecified, so only a student who started out Unspecified is moved
-                        // straight to Attend.
-                        if (mbrInfo.MemberAttendState == EAttendState.Unspecified)
+                        // Unspecified or UnCall (roll call's "not yet called"), so only a student
+                        // who started out in one of them is moved straight to Attend.
+                        if (mbrInfo.MemberAttendState == EAttendState.Unspecified || mbrInfo.MemberAttendState == EAttendState.UnCall)
                             mbrInfo.MemberAttendState = EAttendState.Attend;
 
                         showAttendSts();

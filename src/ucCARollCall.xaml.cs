@@ -100,14 +100,14 @@ namespace HT_Mate
             {
                 vb1.Visibility = Visibility.Visible;
                 vb2.Visibility = Visibility.Hidden;
-                gridQrCodeBig.Visibility = Visibility.Visible;
+                gridQrCodeBox.Visibility = Visibility.Visible;
                 mbrAreaLeft = 360;
             }
             else
             {
                 vb1.Visibility = Visibility.Hidden;
                 vb2.Visibility = Visibility.Visible;
-                gridQrCodeBig.Visibility = Visibility.Hidden;
+                gridQrCodeBox.Visibility = Visibility.Hidden;
                 mbrAreaLeft = 12;
             }
 

@@ -1,10 +1,14 @@
-using System;
-
 namespace HT_Bridge
 {
+    /// <summary>
+    /// Stand-in: the classroom bridge is not rebuilt here. This keeps only the allow-visitor flag, in
+    /// memory, so ucCARollCall's visitor check box shows what was last set.
+    /// </summary>
     public static class Bridge_Controller
     {
-        public static bool GetAllowVisitor() { throw new NotImplementedException("Step 10"); }
-        public static void ChangeAllowVisitor(bool allow) { throw new NotImplementedException("Step 10"); }
+        private static bool allowVisitor = false;
+
+        public static bool GetAllowVisitor() { return allowVisitor; }
+        public static void ChangeAllowVisitor(bool allow) { allowVisitor = allow; }
     }
 }
