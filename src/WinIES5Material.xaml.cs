@@ -124,11 +124,11 @@ namespace HT_Mate
             {
 
                 this.loginBtn.setIES5LoginInfo(this.login_name, this.login_picture);
-                // The button is built and positioned here, but it is never added to any panel in
-                // this method.
+                // The local-file button sits in the title bar, left of the exit icon.
                 iesBtnLocalMaterial = new ucIES5ClassButton("b4", "UISTRINGITEM001315", BtnLocalMaterial_Click, Ies5ButonType.Confirm, true);
                 iesBtnLocalMaterial.Margin = new Thickness(00, 0, 76, 0);
                 iesBtnLocalMaterial.HorizontalAlignment = HorizontalAlignment.Right;
+                gridTitle.Children.Add(iesBtnLocalMaterial);
                 // Restores the cursor set to Wait in Window_Loaded.
                 this.Cursor = Cursors.Arrow;
 

@@ -884,10 +884,14 @@ namespace HT_Mate
             else if (this.classType == 2)
             {
                 lstBtnName = this.btnClassInfoListTeacher;
+                this.tbConfirm2.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
+                this.iesBtnClass2 = null;
             }
             else if(this.classType == 3)
             {
                 lstBtnName = this.btnClassInfoListLocal;
+                this.tbConfirm3.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
+                this.iesBtnClass3 = null;
             }
             foreach (ucIES5ClassInfoBtn i in lstBtnName)
             {
@@ -948,8 +952,7 @@ namespace HT_Mate
                                 }
                             }
 
-                            // An empty local group leaves newClassT as whatever it held from an
-                            // earlier click. That older value is then shown below.
+                            // An empty local group clears newClassT, so no roster is shown below.
                             List<localStudentInfo> localStudentInfoList = Groups.getHTGroupStudents(i.lGI.GroupID);
                             
                             if (localStudentInfoList.Count > 0)
@@ -957,6 +960,7 @@ namespace HT_Mate
                                 newClassT = Mapping.HTStudents2ClassItem(localStudentInfoList, i.lGI.Class, i.lGI.GroupID.ToString(), null, i.scope);
                                 TeacherAssistant.loadLocalStdPicInfoList(i.lGI.GroupID, localStudentInfoList);
                             }
+                            else newClassT = null;
                         }
                         else // 在雲端撈的
                         {
@@ -1429,7 +1433,7 @@ namespace HT_Mate
                 Mapping.reSeatID(StudentInfoResult, scope.ToString(), classIDSel, stuListIdSel);
 
                 ciRet = Mapping.IES5Students2ClassItemN(
-                    StudentInfoResult, classNameSel, classIDSel, CourseName, SubjectID, SubjectName, CourseID, GradeName, GradeID, SchoolName, stuListIdSel, scope);
+                    StudentInfoResult, classNameSel, classIDSel, CourseName, SubjectID, SubjectName, CourseID, GradeID, GradeName, SchoolName, stuListIdSel, scope);
                 
             }
 

@@ -504,12 +504,8 @@ namespace HT_Mate
                                         // 這邊啟用可以看名單功能
                                         ucIES5ClassInfoBtn iesBtnClassInfo = new ucIES5ClassInfoBtn("btnClass" + x.ToString(), cls.name, cds.name, cls.stuCnt, cls.grpCnt, btnClass_Click, true);
 
-                                        // stuListIdSel ends up as the stuListId of the last listed
-                                        // class that has one, not of the selected class, until a
-                                        // class is clicked.
                                         if (!String.IsNullOrEmpty(cls.stuListId))
                                         {
-                                            stuListIdSel = cls.stuListId;
                                             iesBtnClassInfo.setStuListId(cls.stuListId, true);
 
                                         }
@@ -528,6 +524,7 @@ namespace HT_Mate
                                             isfirst = true;
                                             iesBtnClassInfo.isSelect = true;
                                             classIDSel = cls.id;
+                                            stuListIdSel = iesBtnClassInfo.getStuListId();
                                             classNameSel = cls.name;
 
                                             ies5ExtraInfo = iesBtnClassInfo.ies5ExtraInfo;
@@ -852,6 +849,7 @@ namespace HT_Mate
                                 iesBtnClassInfo.isSelect = true;
                                 isfirst = true;
                                 classIDSel = cls.id;
+                                stuListIdSel = iesBtnClassInfo.getStuListId();
                                 classNameSel = cls.name;
 
                                 ies5ExtraInfo = iesBtnClassInfo.ies5ExtraInfo;
@@ -1234,9 +1232,7 @@ namespace HT_Mate
                             {
                                 if (TeacherInfoResult.schools.Count > 0)
                                 {
-                                    // The name of the first school in the teacher's list is used,
-                                    // not one matched against school_code.
-                                    newClass.SchoolName = TeacherInfoResult.schools.Select(schools => schools.name).First();
+                                    newClass.SchoolName = TeacherInfoResult.schools.Where(schools => schools.schoolId == school_code).Select(schools => schools.name).FirstOrDefault();
                                 }
                             }
                         }

@@ -45,9 +45,8 @@ namespace HT_Mate
             else
             {
                 tbIes5ClassInfo.Foreground = (Brush)Resources["ForeGroundMain"];
-                // Deselecting clears the background rather than restoring the Transparent value
-                // set in XAML.
-                gridEvalue.Background = null;
+                // Transparent as in XAML: a null background would not take clicks.
+                gridEvalue.Background = Brushes.Transparent;
             }
         }
         Brush defTbForeground = Brushes.White;

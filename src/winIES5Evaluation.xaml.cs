@@ -814,6 +814,7 @@ namespace HT_Mate
                                         isFirst = true;
                                         btnClassInfo.isSelect = true;
                                         classIDSel = classes.id;
+                                        stuListIdSel = btnClassInfo.getStuListId();
                                         classNameSel = classes.name;//apply
                                         ies5ExtraInfo = btnClassInfo.ies5ExtraInfo;
 
@@ -908,6 +909,7 @@ namespace HT_Mate
                                                 isFirst = true;
                                                 btnClassInfo.isSelect = true;
                                                 classIDSel = classes.stuListId;
+                                                stuListIdSel = btnClassInfo.getStuListId();
                                                 classNameSel = classes.name;//apply
                                                 ies5ExtraInfo = btnClassInfo.ies5ExtraInfo;
                                             }
@@ -1015,6 +1017,7 @@ namespace HT_Mate
                                     isFirst = true;
                                     btnClassInfo.isSelect = true;
                                     classIDSel = classes.id;
+                                    stuListIdSel = btnClassInfo.getStuListId();
                                     classNameSel = classes.name;//apply
                                     ies5ExtraInfo = btnClassInfo.ies5ExtraInfo;
 
@@ -1054,8 +1057,6 @@ namespace HT_Mate
                 if (btn.Name == btnName)
                 {
                     btn.setSelect(true);
-                    // stuListIdSel is set only here. Auto-selected classes keep the previous value
-                    // until one is clicked.
                     stuListIdSel = btn.getStuListId();
                     classIDSel = btn.classID;
                     classNameSel = btn.className;
@@ -1246,11 +1247,10 @@ namespace HT_Mate
                                 {
                                     if (TeacherInfoResult.schools.Count > 0)
                                     {
-                                        // The first school in the teacher's list is used as the
-                                        // school name.
                                         newClass.SchoolName = TeacherInfoResult.schools
+                                        .Where(schools => schools.schoolId == school_code)
                                         .Select(schools => schools.name)
-                                        .First();
+                                        .FirstOrDefault();
                                     }
                                 }
                             }
@@ -1259,13 +1259,12 @@ namespace HT_Mate
                             {
                                 try
                                 {
-                                    // With no student list selected, the grade is looked up by
-                                    // class id in the teacher's own courses. Otherwise it is
-                                    // looked up by student list id in the school's courses. A
+                                    // The grade is looked up in the school's courses, by class id
+                                    // when no student list is selected, else by student list id. A
                                     // failed First() is swallowed and leaves GradeID unset.
                                     if (stuListIdSel == null)
                                     {
-                                        newClass.GradeID = TeacherInfoResult.courses
+                                        newClass.GradeID = TeacherSchoolInfoResult.courses
                                             .SelectMany(cls => cls.classes)
                                             .Where(cls => cls.id != null && cls.id ==  classIDSel)
                                             .Select(cls => cls.gradeid)
