@@ -33,10 +33,13 @@ JObject teacherOf(HttpContext ctx)
 
 JObject school(string id) => data["schools"].Children<JObject>().FirstOrDefault(s => (string)s["id"] == id);
 
+// A container is made on first use and filled with its sample blobs of data.json ("blobs").
 string containerSas(string container, BlobContainerSasPermissions perms)
 {
     var client = new BlobContainerClient(new Uri(blobEndpoint + "/" + container), devKey);
-    client.CreateIfNotExists();
+    if (client.CreateIfNotExists() != null && data["blobs"]?[container] is JObject samples)
+        foreach (var blob in samples.Properties())
+            client.GetBlobClient(blob.Name).Upload(BinaryData.FromString((string)blob.Value), true);
     var sas = new BlobSasBuilder(perms, DateTimeOffset.UtcNow.AddDays(1)) { BlobContainerName = container };
     return sas.ToSasQueryParameters(devKey).ToString();
 }
