@@ -67,6 +67,7 @@ namespace HT_Mate
             ci.SubjectName = SubjectName;
             ci.CourseID = CourseID;
             ci.GradeID = GradeID;
+            ci.GradeName = GradeName;
             ci.SchoolName = SchoolName;
             ci.GroupLocationType = HiTeach5_Activity.EGroupLocationType.eFixLocation;
             ci.Scope = scope;

@@ -54,6 +54,7 @@ namespace HT_Mate.Tests
             ClassItem ci = Mapping.IES5Students2ClassItemN(res, "7A", "cls1", "Math", "sub", "Maths", "c1", "G7", "Grade 7", "School A", "list1", EScope.SchoolClass);
 
             Assert.Equal("G7", ci.GradeID);
+            Assert.Equal("Grade 7", ci.GradeName);
             Assert.Equal("list1", ci.StuListID);
             Assert.Equal(EScope.SchoolClass, ci.Scope);
             Assert.Equal(new[] { "a", "b" }, ci.MembersList.Select(m => m.MemberID));
