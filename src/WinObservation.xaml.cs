@@ -756,7 +756,9 @@ namespace HT_Mate
                 this.ClassID = ClassID;
                 ActivityRecordFdr = Path.Combine(HiTeachEnvironment.WorkFolder, "ActivityRecords", ClassID);
                 SokratesFdr = Path.Combine(HiTeachEnvironment.WorkFolder, "ActivityRecords", ClassID, "Sokrates");
+                RecordFdr = Path.Combine(HiTeachEnvironment.WorkFolder, "ActivityRecords", ClassID, "Record");
                 fdrBlobRecords = "records/" + ClassID;
+                fdrBlobSokrates = "records/" + ClassID + "/Sokrates";
 
                 bdrConfirm.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#00AEFF");
                 tbConfirm.Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#152F3E");
@@ -1471,8 +1473,8 @@ namespace HT_Mate
 
         /// <summary>
         /// Reloads the observation data and sets canSokClass from it: no study levels greys the
-        /// start button and disables starting, even when a licence mark was just set above. The API
-        /// call blocks the UI thread.
+        /// start button and disables starting, even when a licence mark was just set above; study
+        /// levels enable it again only with a licence flag. The API call blocks the UI thread.
         /// </summary>
         public void updateSchoolInfo()
         {
@@ -1565,7 +1567,7 @@ namespace HT_Mate
                     canSokClass = false;
                     bdrConfirm.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#494c54");
                 }
-                else
+                else if (sokClassInfo.sokapp || sokClassInfo.sokvdo || sokClassInfo.ezs)
                 {
                     canSokClass = true;
                     bdrConfirm.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#00AEFF");
