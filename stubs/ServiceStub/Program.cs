@@ -96,6 +96,8 @@ app.MapPost("/signin", async (HttpContext ctx) =>
     string idToken = Guid.NewGuid().ToString("N");
     tokens[idToken] = t;
     var s = school((string)t["school"]);
+    bool writer = (bool?)t["school_writer"] == true;
+    string schoolSas = containerSas((string)s["container"], writer ? BlobContainerSasPermissions.All : BlobContainerSasPermissions.Read | BlobContainerSasPermissions.List);
     return json(new
     {
         login_id = (string)t["login_id"],
@@ -109,8 +111,10 @@ app.MapPost("/signin", async (HttpContext ctx) =>
         teacher_uri = blobEndpoint + "/" + (string)t["container"],
         teacher_sas = containerSas((string)t["container"], BlobContainerSasPermissions.All),
         school_uri = blobEndpoint + "/" + (string)s["container"],
-        school_sas = containerSas((string)s["container"], BlobContainerSasPermissions.Read | BlobContainerSasPermissions.List),
-        school_sas_write = (bool?)t["school_writer"] == true ? containerSas((string)s["container"], BlobContainerSasPermissions.All) : null,
+        // A teacher who may write to the school container gets a writing school SAS, also
+        // handed as school_sas_write.
+        school_sas = schoolSas,
+        school_sas_write = writer ? schoolSas : null,
         soklite = (bool?)t["soklite"] == true
     });
 });
