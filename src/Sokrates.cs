@@ -166,8 +166,12 @@ namespace HT_Mate
                 winObservation.ClassStarted(ClassID, isSokratesClass);
         }
 
+        /// <summary>
+        /// Prepares the lesson-record update that the deferred upload row of ClassFinished carries.
+        /// </summary>
         public static void updateLessonLecord(string lesson_id, HiTeach5_Activity.ActivityInfo ai, gene.ies_set ies_set01)
         {
+            IES5.updateLessonLecord(lesson_id, ai, ies_set01, System.Threading.CancellationToken.None).Wait();
         }
 
         /// <summary>

@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
-using HiTeach5_Activity;
 
 namespace HT_Mate
 {
@@ -10,8 +6,8 @@ namespace HT_Mate
 
     public enum EvaluationShowMode { open, execute }
 
+    /// <summary>The panel WinClassroomAssistant shows: roll call (Groups), points or interaction ranking.</summary>
     public enum CAShowType { Groups, Integral, Interactive }
-
 
     public class SokBtnEventArgs : RoutedEventArgs
     {
@@ -24,6 +20,7 @@ namespace HT_Mate
     }
 }
 
+// Namespaces that the files import and that supply nothing.
 namespace HT_Mate.Classes { }
 namespace HT_Mate.Windows { }
 namespace HT_DBTools { }
