@@ -165,14 +165,17 @@ namespace HT_Remote
             return getBlobsSubFolderAsync(uri, sas, folder, delimiter).Result;
         }
 
-        /// <summary>Tree of the folder prefix; every caller passes a null delimiter, so "/" is used.</summary>
+        /// <summary>
+        /// Tree of the folder prefix; every caller passes a null delimiter, so "/" is used. Callers
+        /// wait on it with .Result, so it does not resume on their context.
+        /// </summary>
         public async Task<BlobFolder> getBlobsHierarchyAsync(BlobContainerClient client, string delimiter, string prefix)
         {
             BlobFolder bf = newFolder(prefix);
-            await foreach (BlobHierarchyItem hi in client.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, "/", prefix + "/", cts.Token))
+            await foreach (BlobHierarchyItem hi in client.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, "/", prefix + "/", cts.Token).ConfigureAwait(false))
             {
                 if (hi.IsPrefix)
-                    bf.blobFolders.Add(await getBlobsHierarchyAsync(client, delimiter, hi.Prefix.TrimEnd('/')));
+                    bf.blobFolders.Add(await getBlobsHierarchyAsync(client, delimiter, hi.Prefix.TrimEnd('/')).ConfigureAwait(false));
                 else
                     bf.blobs.Add(blobInfo(hi.Blob, Path.GetFileName(hi.Blob.Name)));
             }
