@@ -305,9 +305,8 @@ namespace HT_Mate
             double dbVer = sqlite33.openDB();
             if (dbVer < 2.0)
             {
-                // Creation goes through the default instance in StaticArmData, not through the
-                // sqlite33 argument.
-                StaticArmData.defaSqlite33A.createDB();
+                StaticArmData.defaSqlite33A = sqlite33;
+                sqlite33.createDB();
                 HiTeachArmDB armDB = new HiTeachArmDB();
                 armDB.createArmTables();
             }

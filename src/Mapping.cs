@@ -146,9 +146,7 @@ namespace HT_Mate
                 mi.MemberPhoto = mbr.picture;
                 ci.MembersList.Add(mi);
                 index++;
-                // A member with an empty but non-null groupId still adds an entry to the group
-                // list.
-                if (mbr.groupId != null) {
+                if (!string.IsNullOrEmpty(mbr.groupId)) {
                     bool exist = false;
                     Ies5Group foupID = null;
                     // The scan finishes the whole list. The first non-empty groupName seen for a
@@ -260,7 +258,7 @@ namespace HT_Mate
                 mi.MemberPhoto = mbr.picture;
                 newClass.MembersList.Add(mi);
                 index++;
-                if (mbr.groupId != null) {
+                if (!string.IsNullOrEmpty(mbr.groupId)) {
                     bool exist = false;
                     Ies5Group foupID = null;
                     foreach (Ies5Group gg in g) {
@@ -527,7 +525,7 @@ namespace HT_Mate
             {
                 HiTeach5_Activity.MemberInfo mi = new HiTeach5_Activity.MemberInfo();
                 mi.MemberName.DisplayName = mbr.name;
-                mi.StudentID = mbr.MemberID.ToString();
+                mi.StudentID = mbr.StudentID;
                 mi.SeatID = mbr.seatId;
                 mi.MemberIndex = index;
                 mi.SchoolID = mbr.schoolId;

@@ -36,6 +36,8 @@ namespace HT_ARM
     public class localStudentInfo
     {
         public string MemberID { get; set; }
+        /// <summary>The roster's own id of the student.</summary>
+        public string StudentID { get; set; }
         public string name { get; set; }
         public int seatId { get; set; }
         public string schoolId { get; set; }

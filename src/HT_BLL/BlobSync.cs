@@ -74,9 +74,11 @@ namespace HT_BLL
                         localRosterFile roster = JsonConvert.DeserializeObject<localRosterFile>(File.ReadAllText(file));
                         db.execute("INSERT INTO HTGroup (Class, GroupType, TeacherUri, SourceFile) VALUES (@p0, 5, @p1, @p2)", roster.name, teacherUri, Path.GetFileName(file));
                         long groupId = Convert.ToInt64(db.query("SELECT MAX(GroupID) FROM HTGroup").Rows[0][0]);
+                        int place = 0;
+                        // MemberID is the student's place in the roster file (callers read it as a number); StudentID keeps the roster's own id.
                         foreach (localRosterStudent s in roster.students ?? new List<localRosterStudent>())
-                            db.execute("INSERT INTO HTStudent (GroupID, MemberID, Name, SeatID, SchoolID, SubGroupID, SubGroupName, Photo) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
-                                groupId, s.id, s.name, s.no, s.schoolId, s.groupId, s.groupName, s.photo == null ? null : Convert.FromBase64String(s.photo));
+                            db.execute("INSERT INTO HTStudent (GroupID, MemberID, Name, SeatID, SchoolID, SubGroupID, SubGroupName, Photo, StudentID) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)",
+                                groupId, ++place, s.name, s.no, s.schoolId, s.groupId, s.groupName, s.photo == null ? null : Convert.FromBase64String(s.photo), s.id);
                     }
                 }
                 isSyncBlobRoserSuccess = true;
@@ -178,6 +180,7 @@ namespace HT_BLL
             return dt.Rows.Cast<DataRow>().Select(r => new localStudentInfo
             {
                 MemberID = r["MemberID"].ToString(),
+                StudentID = r["StudentID"].ToString(),
                 name = r["Name"].ToString(),
                 seatId = Convert.ToInt32(r["SeatID"]),
                 schoolId = r["SchoolID"] as string,
@@ -205,7 +208,7 @@ namespace HT_BLL
             db.execute("INSERT INTO HTGroup (Class, GroupType) VALUES (@p0, 9)", "Demo");
             long groupId = Convert.ToInt64(db.query("SELECT MAX(GroupID) FROM HTGroup").Rows[0][0]);
             for (int i = 1; i <= 6; i++)
-                db.execute("INSERT INTO HTStudent (GroupID, MemberID, Name, SeatID, SubGroupID, SubGroupName) VALUES (@p0, @p1, @p2, @p1, @p3, @p4)",
+                db.execute("INSERT INTO HTStudent (GroupID, MemberID, StudentID, Name, SeatID, SubGroupID, SubGroupName) VALUES (@p0, @p1, @p1, @p2, @p1, @p3, @p4)",
                     groupId, i, HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005305", lang) + " " + i, (i + 1) / 2, HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005306", lang) + ((i + 1) / 2));
             return true;
         }

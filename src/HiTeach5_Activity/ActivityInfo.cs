@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
 
@@ -319,7 +320,8 @@ namespace HiTeach5_Activity
                     addSheet(wb, "Quizzes", summary.QuizSummaryList);
                     if (exams != null) addSheet(wb, "Exams", exams);
                     if (lsa != null) addSheet(wb, "LSA", lsa);
-                    wb.SaveAs(file);
+                    using (FileStream fs = File.Create(file))
+                        wb.SaveAs(fs);
                 }
                 return true;
             }

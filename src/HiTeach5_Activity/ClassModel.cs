@@ -8,7 +8,7 @@ namespace HiTeach5_Activity
     {
     }
 
-    public enum EScope { Class = 0, School = 1, school = School, Group = 2, PrivateClass = 3, SchoolClass = 4, Teacher = 5 }
+    public enum EScope { Class = 0, School = 1, school = School, Group = 2, PrivateClass = 3, SchoolClass = School, Teacher = 5 }
 
     public enum EGroupState { eNonegroup = 0, eAtGroup = 1, Provisional = 2, enable = 3 }
 

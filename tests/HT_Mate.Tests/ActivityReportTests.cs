@@ -92,14 +92,15 @@ namespace HT_Mate.Tests
         }
 
         [Fact]
-        public void export2Excel_writes_a_workbook_with_member_rows_and_fails_on_a_bad_path()
+        public void export2Excel_writes_a_workbook_under_the_chosen_xls_name_and_fails_on_a_bad_path()
         {
             ActivityInfo ai = lesson();
-            string file = Path.Combine(TestEnv.WorkFolder, "summary-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            string file = Path.Combine(TestEnv.WorkFolder, "summary-" + Guid.NewGuid().ToString("N") + ".xls");
 
             Assert.True(new HT5ActivitySummary().export2Excel(file, ai.GetActivitySummary(), ai.GetExamSummaryList(), ai.GetLSA_Results()));
 
-            using (var wb = new XLWorkbook(file))
+            using (var fs = File.OpenRead(file))
+            using (var wb = new XLWorkbook(fs))
             {
                 Assert.Equal(new[] { "Summary", "Members", "Quizzes", "Exams", "LSA" }, wb.Worksheets.Select(w => w.Name));
                 var members = wb.Worksheet("Members");

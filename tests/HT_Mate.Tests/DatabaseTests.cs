@@ -34,6 +34,26 @@ namespace HT_Mate.Tests
         }
 
         [Fact]
+        public void setArmDB_creates_the_ARM_database_in_an_empty_work_folder()
+        {
+            csSQLiteV33 saved = StaticArmData.defaSqlite33A;
+            Environment.SetEnvironmentVariable("HT_WORKFOLDER", Path.Combine(TestEnv.WorkFolder, "empty-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                StaticArmData.defaSqlite33A = null;
+                var db = new csSQLiteV33();
+                BlobSyncer.setArmDB(db);
+                Assert.Equal(1L, db.query("SELECT COUNT(*) FROM sqlite_master WHERE name = 'ReqCore'").Rows[0][0]);
+                Assert.Equal(2L, db.query("PRAGMA user_version").Rows[0][0]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HT_WORKFOLDER", TestEnv.WorkFolder);
+                StaticArmData.defaSqlite33A = saved;
+            }
+        }
+
+        [Fact]
         public void DelaySyncSok2Blob_row_reads_back_and_takes_Rem2()
         {
             var ci = new ClassItem { ClassName = "7A", GroupLocationType = EGroupLocationType.eFixLocation };
@@ -69,8 +89,8 @@ namespace HT_Mate.Tests
             {
                 name = "7B",
                 students = new System.Collections.Generic.List<localRosterStudent> {
-                    new localRosterStudent { id = "11", name = "Ann", no = 2, groupId = 1, groupName = "G1", photo = Convert.ToBase64String(new byte[] { 1, 2 }) },
-                    new localRosterStudent { id = "12", name = "Bob", no = 1, groupId = 2, groupName = "G2" } }
+                    new localRosterStudent { id = "s1", name = "Ann", no = 2, groupId = 1, groupName = "G1", photo = Convert.ToBase64String(new byte[] { 1, 2 }) },
+                    new localRosterStudent { id = "s2", name = "Bob", no = 1, groupId = 2, groupName = "G2" } }
             }));
 
             Assert.True(BlobSync.syncBlobRoser("http://t1"));
@@ -81,9 +101,11 @@ namespace HT_Mate.Tests
             Assert.Equal(2, g.MemberCount);
             Assert.Equal(2, g.GroupCount);
             Assert.DoesNotContain(Groups.getHTGroups(), x => x.Class == "7B");
-            Assert.Equal(new[] { "Bob", "Ann" }, Groups.getHTGroupStudents(g.GroupID).Select(s => s.name));
-            Assert.Equal(new byte[] { 1, 2 }, Groups.getGroupMemberPic(g.GroupID, 11));
-            Assert.Null(Groups.getGroupMemberPic(g.GroupID, 12));
+            var students = Groups.getHTGroupStudents(g.GroupID);
+            Assert.Equal(new[] { "Bob", "Ann" }, students.Select(s => s.name));
+            Assert.Equal(new[] { "s2", "s1" }, students.Select(s => s.StudentID));
+            Assert.Equal(new byte[] { 1, 2 }, Groups.getGroupMemberPic(g.GroupID, Convert.ToInt32(students[1].MemberID)));
+            Assert.Null(Groups.getGroupMemberPic(g.GroupID, Convert.ToInt32(students[0].MemberID)));
         }
 
         [Fact]

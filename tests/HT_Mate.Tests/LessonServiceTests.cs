@@ -15,10 +15,10 @@ namespace HT_Mate.Tests
         public LessonServiceTests() { TestEnv.Ensure(); }
 
         [Fact]
-        public void createLesson_sends_a_school_lesson_with_school_id_and_group_id()
+        public void createLesson_sends_a_school_class_as_a_school_lesson_with_school_id_and_group_id()
         {
             ies_set ies = TestEnv.SignIn();
-            var ci = new ClassItem { Scope = EScope.School, CID = "cls-7a", CourseID = "sc-math7" };
+            var ci = new ClassItem { Scope = EScope.SchoolClass, CID = "cls-7a", CourseID = "sc-math7" };
             var agent = new agent_set { channel = new agent_channel { channel = "ch9", host = "host1" } };
 
             IES5CreateLessonResult r = IES5.createLesson(ci, ies, agent, CancellationToken.None).Result;

@@ -17,10 +17,10 @@ namespace HT_Mate.Tests
         }
 
         [Fact]
-        public void IES5Students2ClassItem_builds_members_groups_and_ungrouped_bucket()
+        public void IES5Students2ClassItem_builds_members_groups_and_one_ungrouped_bucket_for_empty_group_ids()
         {
             var res = new IES5StudentInfoResult { students = new List<studentInfo> {
-                Stu("a", "1", "g2", "Two"), Stu("b", "2", "g1", ""), Stu("c", "3", "g1", "One"), Stu("d", "4") } };
+                Stu("a", "1", "g2", "Two"), Stu("b", "2", "g1", ""), Stu("c", "3", "g1", "One"), Stu("d", "4", "") } };
             var extra = new Ies5ExtraInfo { courseName = "Math", idSubject = "sub", idCourse = "c1", gradeid = "G7", scope = "School" };
 
             ClassItem ci = Mapping.IES5Students2ClassItem(res, "7A", "cls1", extra, "school");
@@ -33,6 +33,7 @@ namespace HT_Mate.Tests
             Assert.Equal("One", ci.GroupsList[0].GroupName);
             Assert.Equal(new[] { "b", "c" }, ci.GroupsList[0].MemberList.Select(m => m.StudentID));
             Assert.Equal(3, ci.MembersList.Single(m => m.StudentID == "d").GroupIndex);
+            Assert.Equal(4, ci.GroupsList.Sum(g => g.MemberList.Count));
         }
 
         [Fact]
@@ -50,15 +51,15 @@ namespace HT_Mate.Tests
         [Fact]
         public void IES5Students2ClassItemN_keeps_course_fields_and_member_ids()
         {
-            var res = new IES5StudentInfoResult { students = new List<studentInfo> { Stu("a", "5", "1"), Stu("b", "6", "2") } };
+            var res = new IES5StudentInfoResult { students = new List<studentInfo> { Stu("a", "5", "1"), Stu("b", "6", "2"), Stu("c", "7", "") } };
             ClassItem ci = Mapping.IES5Students2ClassItemN(res, "7A", "cls1", "Math", "sub", "Maths", "c1", "G7", "Grade 7", "School A", "list1", EScope.SchoolClass);
 
             Assert.Equal("G7", ci.GradeID);
             Assert.Equal("Grade 7", ci.GradeName);
             Assert.Equal("list1", ci.StuListID);
             Assert.Equal(EScope.SchoolClass, ci.Scope);
-            Assert.Equal(new[] { "a", "b" }, ci.MembersList.Select(m => m.MemberID));
-            Assert.Equal(2, ci.GroupsList.Count);
+            Assert.Equal(new[] { "a", "b", "c" }, ci.MembersList.Select(m => m.MemberID));
+            Assert.Equal(new[] { "1", "2", "_zzZZZ!" }, ci.GroupsList.Select(g => g.GroupID));
         }
 
         [Fact]
