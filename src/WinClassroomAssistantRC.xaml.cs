@@ -170,7 +170,7 @@ namespace HT_Mate
                 if (groupInfo.GroupID == uc.getGroupInfo().GroupID)
                 {
                     uc.isSelect = true;
-                    showGrpMbrs(Convert.ToInt32(groupInfo.GroupID));
+                    showGrpMbrs(groupInfo.GroupIndex);
                 }
                 else uc.isSelect = false;
 
@@ -304,8 +304,7 @@ namespace HT_Mate
             }
             else
             {
-                // Group IDs are treated as 1-based positions in GroupsList, so a GroupID that is
-                // not numeric, or that does not match its position, breaks this lookup.
+                // GroupIndex is the 1-based position in GroupsList.
                 l = ci.GroupsList[groupID - 1].MemberList;
             }
             int count = l.Count;
@@ -441,7 +440,7 @@ namespace HT_Mate
 
             // The members are rebuilt so the new left offset applies. currGroupInfo is set in
             // showGrps, so it is never null here.
-            showGrpMbrs(Convert.ToInt32(currGroupInfo.GroupID));
+            showGrpMbrs(currGroupInfo.GroupIndex);
         }
 
         #endregion

@@ -92,13 +92,13 @@ namespace HT_Mate
             // picks which one is visible rather than adding or removing them.
             g_ies_share_material = new gies_share_material(
                 linkagent01,
-                null,
+                share_material_file_link_acting1,
                 null,
                 false,
                 null);
             g_ies_my_material = new gies_my_material(
                 linkagent01,
-                null,
+                my_material_file_link_acting1,
                 null,
                 false,
                 null);

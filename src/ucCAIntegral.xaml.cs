@@ -164,9 +164,8 @@ namespace HT_Mate
                 if (groupInfo.GroupID == gi.GroupID)
                 {
                     btnGrp.isSelect = true;
-                    // GroupID is turned into an index: "0" is the All button, and n shows
-                    // GroupsList[n - 1]. A non-numeric ID makes Convert.ToInt32 throw.
-                    showGrpMbrs(Convert.ToInt32(groupInfo.GroupID));
+                    // GroupIndex 0 is the All button, and n shows GroupsList[n - 1].
+                    showGrpMbrs(groupInfo.GroupIndex);
                 }
                 else btnGrp.isSelect = false;
             }
@@ -465,7 +464,7 @@ namespace HT_Mate
         private void Grid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // refresh current selected mbrs
-            showGrpMbrs(Convert.ToInt32(currGroupInfo.GroupID));
+            showGrpMbrs(currGroupInfo.GroupIndex);
         }
 
         /// <summary>

@@ -171,7 +171,7 @@ namespace HT_Mate
                 if (groupInfo.GroupID == ucGrpInfoBtn.getGroupInfo().GroupID)
                 {
                     ucGrpInfoBtn.isSelect = true;
-                    showGrpMbrs(Convert.ToInt32(groupInfo.GroupID));
+                    showGrpMbrs(groupInfo.GroupIndex);
                 }
                 else
                     ucGrpInfoBtn.isSelect = false;
@@ -338,7 +338,7 @@ namespace HT_Mate
                 int opNum = 0;
                 foreach (MemberInfo grp_mbr in ci.MembersList)
                 {
-                    if (groupID == Convert.ToInt32(grp_mbr.GroupID))
+                    if (groupID == grp_mbr.GroupIndex)
                     {
                         extMemberInfo extMi = null;
                         try
@@ -485,7 +485,7 @@ namespace HT_Mate
 
         private void Grid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            showGrpMbrs(Convert.ToInt32(currGroupInfo.GroupID));
+            showGrpMbrs(currGroupInfo.GroupIndex);
         }
 
         public void RaiseFilePasteEvent(List<string> fileList,

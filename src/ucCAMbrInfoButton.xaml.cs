@@ -428,6 +428,8 @@ namespace HT_Mate
                 if(mbrInfo.Score > 0)
                     mbrInfo.Score = mbrInfo.Score - 1;
                 showDynaScore();
+                // Handled, so the tile's own click (which adds a point) does not follow.
+                e.Handled = true;
             }
         }
     }

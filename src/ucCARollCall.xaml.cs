@@ -265,9 +265,8 @@ namespace HT_Mate
                 if (groupInfo.GroupID == btn.getGroupInfo().GroupID)
                 {
                     btn.isSelect = true;
-                    // GroupID must be numeric text. "0" is the "All" button, which shows every
-                    // member.
-                    showGrpMbrs(Convert.ToInt32(groupInfo.GroupID));
+                    // GroupIndex 0 is the "All" button, which shows every member.
+                    showGrpMbrs(groupInfo.GroupIndex);
                 }
                 else btn.isSelect = false;
             }            
@@ -402,8 +401,7 @@ namespace HT_Mate
 
                 foreach (MemberInfo mi in ci.MembersList)
                 {
-                    // A member's GroupID must also be numeric text, or Convert.ToInt32 throws.
-                    if (groupID == Convert.ToInt32(mi.GroupID))
+                    if (groupID == mi.GroupIndex)
                     {
                         extMemberInfo exmi = null;
                         try
@@ -580,7 +578,7 @@ namespace HT_Mate
                 mbrAreaLeft = 12;
             }
             // Rebuilds the members of the current group so the new left margin is applied.
-            showGrpMbrs(Convert.ToInt32(currGroupInfo.GroupID));
+            showGrpMbrs(currGroupInfo.GroupIndex);
         }
 
         private void pieChartBtn_Click(object sender, RoutedEventArgs e)

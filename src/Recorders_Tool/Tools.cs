@@ -15,7 +15,7 @@ namespace Recorders_Tool
     {
         private static readonly HttpClient client = new HttpClient();
 
-        /// <summary>Downloads the encoder's finished video (a plain HTTP GET) to destFile.</summary>
+        /// <summary>Downloads the encoder's finished video (a plain HTTP GET) to destFile and marks it finished (finish.symbol beside it).</summary>
         public static void Download_iActiveVideo(string url, string destFile)
         {
             string tmp = Path.GetTempFileName();
@@ -23,11 +23,13 @@ namespace Recorders_Tool
             using (FileStream fs = File.Create(tmp))
                 s.CopyTo(fs);
             File.Move(tmp, destFile, true);
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(destFile)), "finish.symbol"), "");
         }
 
         /// <summary>
         /// Joins the fragments listed in recordFolder\.Recording.json, in their order, into
-        /// recordFolder\CourseRecord.mp4 (ffmpeg concat demuxer, streams copied as they are).
+        /// recordFolder\CourseRecord.mp4 (ffmpeg concat demuxer, streams copied as they are), then
+        /// marks it finished with recordFolder\finish.symbol.
         /// </summary>
         public static Task MergeVideo(string recordFolder)
         {
@@ -44,6 +46,7 @@ namespace Recorders_Tool
                     File.Delete(mp4);
                     throw new InvalidOperationException("ffmpeg could not merge the fragments of " + recordFolder + " (exit code " + rc + ")");
                 }
+                File.WriteAllText(Path.Combine(recordFolder, "finish.symbol"), "");
             });
         }
 

@@ -18,6 +18,14 @@ namespace ght_utils
     /// </summary>
     public class global_linkagent
     {
+        /// <summary>Prepares the environment and connects the host link as IES5 does, so a panel opened on its own sees the login.</summary>
+        public global_linkagent()
+        {
+            HT_Mate.HiTeach5Prepare.InitEnv();
+            HT_Mate.HiTeach5Prepare.InitMLDB();
+            HT_Mate.HiTeach5Prepare.connectHT5();
+        }
+
         public bool isLogin()
         {
             return HiTeachLink.ConnectStatus.isIes5LoginSuccess();

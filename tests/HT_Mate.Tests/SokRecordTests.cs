@@ -51,7 +51,7 @@ namespace HT_Mate.Tests
         }
 
         [Fact]
-        public void MergeVideo_joins_only_the_listed_fragments_and_GetSnapshot_writes_the_cover()
+        public void MergeVideo_joins_only_the_listed_fragments_and_marks_them_finished_and_GetSnapshot_writes_the_cover()
         {
             string rec = Path.Combine(TestEnv.WorkFolder, "ActivityRecords", "V1", "Record");
             Directory.CreateDirectory(rec);
@@ -68,6 +68,7 @@ namespace HT_Mate.Tests
             string mp4 = Path.Combine(rec, "CourseRecord.mp4");
             double seconds = double.Parse(run("ffprobe", "-v", "error", "-show_entries", "format=duration", "-of", "csv=p=0", mp4), CultureInfo.InvariantCulture);
             Assert.InRange(seconds, 2.8, 3.2);
+            Assert.True(File.Exists(Path.Combine(rec, "finish.symbol")));
             Assert.True(Tools.GetSnapshot(mp4, 3));
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(rec, "CoverImage.jpg")).Take(2));
         }
