@@ -77,7 +77,8 @@ namespace HT_Mate
         }
 
         /// <summary>
-        /// Downloads a single zip from the language folder and returns the client's download count.
+        /// Downloads a single zip from the language folder to the same place under WorkFolder that
+        /// syncHiTeachResAsync mirrors it to, and returns 1 when it was downloaded, else 0.
         /// </summary>
         public static async Task<int> dlRzipAsync(System.Threading.CancellationTokenSource HTcancellationTokenSource, IProgress<int> progress = null)
         {
@@ -101,18 +102,18 @@ namespace HT_Mate
             }
 
             IProgress<long> Sampleprogress = null;
-            // This handler converts the value but reports nothing, so the caller's progress is
-            // never updated.
+            // Passes on the bytes downloaded so far.
             Sampleprogress = new Progress<long>(uploadProgress =>
             {
                 int ratioi = Convert.ToInt32(uploadProgress);
+                if (progress != null) progress.Report(ratioi);
             });
 
             SampleClient.downloadCnt = 0;
 
-            bool res = await SampleClient.DownloadBlobAsync(sasUri, sasSign, blbfullname, @"e:\t.zip", Sampleprogress);
+            bool res = await SampleClient.DownloadBlobAsync(sasUri, sasSign, blbfullname, System.IO.Path.Combine(HT_ARM.HiTeachEnvironment.WorkFolder, blbfullname), Sampleprogress);
 
-            cnt = SampleClient.downloadCnt;
+            if (res) cnt = SampleClient.downloadCnt;
 
             return cnt;
         }

@@ -87,10 +87,11 @@ namespace HT_Mate
 
         /// <summary>
         /// Any BLOB/SCOPE value other than SCHOOLANDTEACHER (case-insensitive) leaves every field
-        /// unchanged. A missing value counts as SCHOOLANDTEACHER.
+        /// but ies5Infos unchanged. A missing value counts as SCHOOLANDTEACHER.
         /// </summary>
         private static void setBlobSyncExtraInfo(ies_set ies5Set, EScope ies5scope)
         {
+            ies5Infos = ies5Set;
             string BlobScope = HiTeachEnvironment.readHTConfig("BLOB", "SCOPE");
             if (string.IsNullOrEmpty(BlobScope)) BlobScope = "SCHOOLANDTEACHER";
             if (BlobScope.ToUpper() == "SCHOOLANDTEACHER")
@@ -126,6 +127,7 @@ namespace HT_Mate
             else
                 isTempBlobMode = false;
 
+            ies5Infos = ies5Set;
             string BlobScope = HiTeachEnvironment.readHTConfig("BLOB", "SCOPE");
             if (string.IsNullOrEmpty(BlobScope)) BlobScope = "SCHOOLANDTEACHER";
             if (BlobScope.ToUpper() == "SCHOOLANDTEACHER")
@@ -533,6 +535,8 @@ namespace HT_Mate
                 // written after a failed notification.
                 taskSokResult.ContinueWith((tsk) =>
                 {
+                    if (tsk.IsFaulted)
+                        HiTeachEnvironment.writeLog("SokLite exception : " + tsk.Exception.GetBaseException().Message, "sokLite.log");
                     // ret is null when the activity summary could not be built. In that case no
                     // Excel file is written.
                     if (ret != null)
@@ -576,9 +580,7 @@ namespace HT_Mate
             try
             {
                 activitySummary = ai.GetActivitySummary();
-                // A null QuizSummaryList throws here and is caught, so activitySummary becomes
-                // null and no JSON is written even though a summary was returned.
-                HiTeachEnvironment.writeLog("activitySummary.QuizSummaryList.Count :" + activitySummary.QuizSummaryList.Count.ToString(), "sokLite.log");
+                HiTeachEnvironment.writeLog("activitySummary.QuizSummaryList.Count :" + activitySummary.QuizSummaryList?.Count.ToString(), "sokLite.log");
             }
             catch (Exception ex)
             {

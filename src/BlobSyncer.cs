@@ -134,14 +134,14 @@ namespace HT_Mate
         {
             // When isGetPQAList is set, the shared PQA_List takes the live list kept in the
             // backup.
-            if (isGetPQAList) PQA_List = aiBkp.PQA_List;
+            if (isGetPQAList && aiBkp != null) PQA_List = aiBkp.PQA_List;
 
             // The static class and teacher names are cleared before being filled, so a failed
             // lookup leaves them empty instead of holding the previous lesson's values.
             className = "";
             int ClassGroupPlayer = 0;
             HostDisplayName = "";
-            BlobSync.getClassDatas(aiBkp.aiClass, ref className, ref ClassGroupPlayer, ref HostDisplayName);
+            BlobSync.getClassDatas(aiBkp?.aiClass, ref className, ref ClassGroupPlayer, ref HostDisplayName);
 
             if (aiBkp != null)
             {
@@ -218,13 +218,16 @@ namespace HT_Mate
 
         /// <summary>
         /// Takes a snapshot of the activity for delayed sync. Each list is stored both as JSON and,
-        /// for PQA_List and ClassList, as the live object that later steps read directly.
+        /// for PQA_List and ClassList, as the live object that later steps read directly. A null
+        /// activity gives a null snapshot.
         /// </summary>
         public static H5AIBkp preDelaySync(ActivityInfo ai)
         {
             H5AIBkp h5aiBkp = null;
             if (ai != null)
                 h5aiBkp = new H5AIBkp(ai);
+            else
+                return h5aiBkp;
             //檢討單
             String examinationList = JsonConvert.SerializeObject(ai.ExaminationList);
             //學生答題
@@ -264,7 +267,7 @@ namespace HT_Mate
             String className = "";
             int ClassGroupPlayer = 0;
             String HostDisplayName = "";
-            BlobSync.getClassDatas(aiBkp.aiClass, ref className, ref ClassGroupPlayer, ref HostDisplayName);
+            BlobSync.getClassDatas(aiBkp?.aiClass, ref className, ref ClassGroupPlayer, ref HostDisplayName);
 
             if (aiBkp != null)
             {

@@ -174,7 +174,7 @@ namespace HT_Mate
                                     writeTmpLogIES5(" Temp Blob found expire folder : ", blobFolder.Name);
 
                                     // Stays true only if every delete returned true; a delete that
-                                    // throws is logged but leaves this flag unchanged.
+                                    // throws is logged and clears this flag as well.
                                     bool isAllRemove = true;
                                     foreach (var blobItem in blobItemList)
                                     {
@@ -188,6 +188,7 @@ namespace HT_Mate
                                         catch (Exception ex)
                                         {
                                             HiTeachEnvironment.writeLog(blobFolder.Name + " Blob temp 回收出錯 : " + ex.Message, "HT_Mate.txt");
+                                            isAllRemove = false;
                                         }
                                     }
 

@@ -111,11 +111,23 @@ namespace HT_Mate.Tests
             Assert.False(new HT5ActivitySummary().export2Excel(Path.Combine(file, "x.xlsx"), ai.GetActivitySummary()));
         }
 
-        [Fact]
-        public void syncActivityRecord_leaves_a_request_row_naming_the_record_and_blob_folders()
+        [Theory]
+        [InlineData("SCHOOLANDTEACHER")]
+        [InlineData("TEACHER")]
+        public void syncActivityRecord_leaves_a_request_row_naming_the_record_and_blob_folders(string blobScope)
         {
             BlobSyncHelper.setBlobSyncBaseInfo("A7", "http://blob/teacher", "sas", "/records/A7");
-            BlobSyncHelper.setBlobSyncExtraInfo(new ies_set { login_id = "t001" }, new ClassItem(), false);
+            // Any scope keeps the login that names the teacher in the row.
+            string ini = Path.Combine(HT_ARM.HiTeachEnvironment.WorkFolder, "HTConfig.ini");
+            File.WriteAllText(ini, "[BLOB]\nSCOPE=" + blobScope + "\n");
+            try
+            {
+                BlobSyncHelper.setBlobSyncExtraInfo(new ies_set { login_id = "t001" }, new ClassItem(), false);
+            }
+            finally
+            {
+                File.Delete(ini);
+            }
             BlobSyncer.aiBkp = BlobSyncer.preDelaySync(lesson());
             Guid id = Guid.NewGuid();
 

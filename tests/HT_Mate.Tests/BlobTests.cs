@@ -115,6 +115,24 @@ namespace HT_Mate.Tests
         }
 
         [Fact]
+        public async Task R_zip_downloads_under_the_work_folder_where_the_mirror_keeps_it()
+        {
+            string blb = "HiTeach/" + HiTeachEnvironment.getShortLang() + "/RESTfulTest/RESTfulTest.zip";
+            putBlob(blb, "zip");
+            string ini = Path.Combine(HiTeachEnvironment.WorkFolder, "HTConfig.ini");
+            File.WriteAllText(ini, "[RESSAMPLES]\nURI=" + uri + "\nSAS=" + sas + "\n");
+            try
+            {
+                Assert.Equal(1, await BlobPublic.dlRzipAsync(null));
+                Assert.Equal("zip", File.ReadAllText(Path.Combine(HiTeachEnvironment.WorkFolder, blb)));
+            }
+            finally
+            {
+                File.Delete(ini);
+            }
+        }
+
+        [Fact]
         public async Task temp_blob_cleanup_picks_only_blobs_3_days_old_across_subfolders()
         {
             putBlob("temp/records/" + cls + "/new.txt", "n");

@@ -82,6 +82,27 @@ namespace HT_Mate.Tests
         }
 
         [Fact]
+        public void delayed_syncs_without_a_lesson_backup_write_no_row()
+        {
+            BlobSyncer.aiBkp = null;
+            BlobSyncer.isGetPQAList = true;
+            try
+            {
+                object before = StaticArmData.defaSqlite33A.query("SELECT COUNT(*) FROM ReqCore").Rows[0][0];
+
+                BlobSyncer.DelaySyncFdr2Blob(Guid.NewGuid(), "http://blob/c", "sas", "/rec/A2", "records", "A2", "tm1");
+                BlobSyncer.DelaySyncSok2Blob(Guid.NewGuid(), "http://blob/c", "sas", "/rec/A2", "records", "A2", "tm1");
+                BlobSyncer.DelaySync2LocalDB(Guid.NewGuid(), "/rec/A2");
+
+                Assert.Equal(before, StaticArmData.defaSqlite33A.query("SELECT COUNT(*) FROM ReqCore").Rows[0][0]);
+            }
+            finally
+            {
+                BlobSyncer.isGetPQAList = false;
+            }
+        }
+
+        [Fact]
         public void syncBlobRoser_loads_the_roster_folder_into_local_classes()
         {
             Directory.CreateDirectory(HiTeachEnvironment.BRFolder);
