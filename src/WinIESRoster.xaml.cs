@@ -139,6 +139,7 @@ namespace HT_Mate
         private void TextBlockExit_MouseUp(object sender, MouseButtonEventArgs e)
         {
             newClass = null;
+            i5.Dispose();
             this.Close();
         }
 
@@ -266,7 +267,7 @@ namespace HT_Mate
             });
 
             // Teacher and school loads start only after a successful sign-in. The school load also
-            // needs a school code; without one the school tab keeps its earlier cover.
+            // needs a school code; without one the school tab shows the no-class cover.
             if (ConnectStatus.isIes5LoginSuccess())
             {
                 this.gridSchoolCover.Visibility = Visibility.Collapsed;
@@ -345,6 +346,11 @@ namespace HT_Mate
                             this.gridSchool.Cursor = Cursors.Arrow;
                         }));
                     });
+                }
+                else
+                {
+                    this.gridSchool.Cursor = Cursors.Arrow;
+                    showGetSchoolInfoError(strMsgNoCalass);
                 }
             }
             else
@@ -496,7 +502,7 @@ namespace HT_Mate
                         bool isInCoures = false;
                         // A subject gets a button only when the teacher has a course in it and it
                         // belongs to the current period.
-                        foreach (courseDetailInfo ai in TeacherSchoolInfoResult.courses)
+                        foreach (courseDetailInfo ai in TeacherSchoolInfoResult.courses ?? new List<courseDetailInfo>())
                         {
                             if (ai.subject.id == s.id)
                             {
@@ -630,7 +636,7 @@ namespace HT_Mate
                             ptr += 1;
                         }
                     }
-                    this.tbTeacher.Foreground = (new BrushConverter().ConvertFrom("#D3D4D6") as SolidColorBrush);
+                    if (this.gridTeacher.Visibility == Visibility.Collapsed) this.tbTeacher.Foreground = (new BrushConverter().ConvertFrom("#D3D4D6") as SolidColorBrush);
                 }
             }), DispatcherPriority.ApplicationIdle);
         }
@@ -1077,9 +1083,8 @@ namespace HT_Mate
                     }
                     if (this.iesBtnClass1.corsDetInfo.scope.ToLower() == "school") scope = EScope.SchoolClass;
                     else scope = EScope.PrivateClass;
-                    // This reads TeacherInfoResult.schools without a null check. It assumes the
-                    // teacher info call returned before a school class was confirmed.
-                    if (TeacherInfoResult.schools.Count > 0)
+                    // The teacher info request may have failed while the school info succeeded.
+                    if (TeacherInfoResult != null && TeacherInfoResult.schools != null && TeacherInfoResult.schools.Count > 0)
                     {
                         foreach (schoolInfo si in this.TeacherInfoResult.schools)
                             if (si.schoolId == this.school_code) SchoolName = si.name;
@@ -1213,7 +1218,9 @@ namespace HT_Mate
                             // Each photo is first saved as "<SeatID>.png". It is renamed only
                             // after the response Content-Type is known.
                             string strSaveMate1SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
-                            webClient.DownloadFile(urlPhoto, strSaveMate1SeatIDPic);
+                            // A failed photo skips only that student.
+                            try { webClient.DownloadFile(urlPhoto, strSaveMate1SeatIDPic); }
+                            catch (Exception) { continue; }
 
                             string contentType = webClient.ResponseHeaders["Content-Type"];
                             string strRenameMate2SeatIDPic = String.Empty;
@@ -1314,7 +1321,7 @@ namespace HT_Mate
                     }
                     if (this.iesBtnClass1.corsDetInfo.scope.ToLower() == "school") scope = EScope.SchoolClass;
                     else scope = EScope.PrivateClass;
-                    if (TeacherInfoResult.schools.Count > 0)
+                    if (TeacherInfoResult != null && TeacherInfoResult.schools != null && TeacherInfoResult.schools.Count > 0)
                     {
                         foreach (schoolInfo si in this.TeacherInfoResult.schools)
                             if (si.schoolId == this.school_code) SchoolName = si.name;
@@ -1458,7 +1465,7 @@ namespace HT_Mate
                     // Members and groups are compared by position, not by ID. Example: saved seats
                     // 0,1,2 against cloud seats 0,2,1 counts as a difference even when the same
                     // students are present.
-                    if (ciRet.MembersList.Count == ciSaved.MembersList.Count)
+                    if (ciRet.MembersList.Count == ciSaved.MembersList.Count && ciRet.GroupsList.Count == ciSaved.GroupsList.Count)
                     {
                         int iMbrPtr = 0;
                         foreach (MemberInfo oMi in ciSaved.MembersList)
@@ -1570,8 +1577,14 @@ namespace HT_Mate
                             }
                             // Removing the matched entry keeps one saved member from being handed
                             // to two cloud members. When no match is found, mi2Remove is null and
-                            // Remove does nothing.
+                            // Remove does nothing; that new member goes into the first group.
                             oldMemberlist.Remove(mi2Remove);
+                            if (mi2Remove == null && ciRet.GroupsList.Count > 0)
+                            {
+                                mi.GroupID = ciRet.GroupsList[0].GroupID;
+                                mi.GroupIndex = ciRet.GroupsList[0].GroupIndex;
+                                ciRet.GroupsList[0].MemberList.Add(mi);
+                            }
                             mi2Remove = null;
                         }
                     }

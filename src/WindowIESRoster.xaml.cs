@@ -208,7 +208,7 @@ namespace HT_Mate
             gridMain.Children.Add(iesBtnSchool);
 
             // In Sokrates mode only the school button is created. iesBtnTeacher, iesBtnLocal and
-            // iesBtnDynamic stay null, and btnSchool_Click sets isSelect on them.
+            // iesBtnDynamic stay null, and btnSchool_Click leaves them alone.
             if (!isSokratesMode)
             {
 
@@ -629,9 +629,13 @@ namespace HT_Mate
             Cursor = Cursors.Wait;
 
             iesBtnSchool.isSelect = true;
-            iesBtnTeacher.isSelect = false;
-            iesBtnLocal.isSelect = false;
-            iesBtnDynamic.isSelect = false;
+            // In Sokrates mode only the school button exists.
+            if (!isSokratesMode)
+            {
+                iesBtnTeacher.isSelect = false;
+                iesBtnLocal.isSelect = false;
+                iesBtnDynamic.isSelect = false;
+            }
 
 
             classIDSel = null;
@@ -1020,10 +1024,10 @@ namespace HT_Mate
             // 由雲端下來的資料 合併Local JSON
             bool usLocalGroupData = true;
             // Merge rules: if the server roster already has groups, the saved copy replaces it
-            // only when the member count, every member's SeatID and DisplayName in order, and
-            // every group's name and index in order all match. Otherwise the server groups are
-            // kept. If the server roster has no groups, the saved groups are copied in and members
-            // are placed by StudentID.
+            // only when the member and group counts, every member's SeatID and DisplayName in
+            // order, and every group's name and index in order all match. Otherwise the server
+            // groups are kept. If the server roster has no groups, the saved groups are copied in
+            // and members are placed by StudentID.
             if (ciSaved != null && ciRet != null)
             {
 
@@ -1038,7 +1042,7 @@ namespace HT_Mate
                     // The comparison is by position, so the same students in a different order
                     // count as different. Any index that runs past the server lists throws, and
                     // the catch treats that as a mismatch.
-                    if (ciRet.MembersList.Count == ciSaved.MembersList.Count)
+                    if (ciRet.MembersList.Count == ciSaved.MembersList.Count && ciRet.GroupsList.Count == ciSaved.GroupsList.Count)
                     {
                         int iMbrPtr = 0;
                         foreach (MemberInfo oMi in ciSaved.MembersList)
@@ -1161,8 +1165,15 @@ namespace HT_Mate
                             }
 
                             // When no saved member matched, mi2Remove is null and
-                            // List.Remove(null) just returns false.
+                            // List.Remove(null) just returns false; that new member goes into the
+                            // first group.
                             oldMemberlist.Remove(mi2Remove);
+                            if (mi2Remove == null && ciRet.GroupsList.Count > 0)
+                            {
+                                mi.GroupID = ciRet.GroupsList[0].GroupID;
+                                mi.GroupIndex = ciRet.GroupsList[0].GroupIndex;
+                                ciRet.GroupsList[0].MemberList.Add(mi);
+                            }
                             mi2Remove = null;
                         }
                     }
@@ -1252,8 +1263,9 @@ namespace HT_Mate
 
                         if (TeacherSchoolInfoResult.grades != null)
                         {
+                            // A GradeID that matches no grade leaves GradeName null.
                             if (!String.IsNullOrEmpty(newClass.GradeID))
-                                newClass.GradeName = TeacherSchoolInfoResult.grades.Where(grades => grades.id == newClass.GradeID).Select(grades => grades.name).First();
+                                newClass.GradeName = TeacherSchoolInfoResult.grades.Where(grades => grades.id == newClass.GradeID).Select(grades => grades.name).FirstOrDefault();
                         }
 
                         // A grade that is still missing becomes an empty string rather than null
