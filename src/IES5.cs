@@ -89,8 +89,7 @@ namespace HT_Mate
         }
 
         /// <summary>
-        /// Blocks until the material dialog closes. If constructing the dialog throws, winMaterial
-        /// stays null or keeps the previous dialog, and the return line then reads from that.
+        /// Blocks until the material dialog closes. Returns null when the dialog fails.
         /// </summary>
         public ies_download_data getMaterial(string[] supportFileExtArray, iesviewer.whichone[] tablst0 = null, MaterialShowMode materialMode = MaterialShowMode.normal)
         {
@@ -105,6 +104,7 @@ namespace HT_Mate
             catch(Exception ex)
             {
                 HiTeachEnvironment.writeLog(ex.Message, "HT_Mate.txt");
+                return null;
             }
             return winMaterial.seletedMaterail;
         }
@@ -144,7 +144,7 @@ namespace HT_Mate
         }
 
         /// <summary>
-        /// Like getMaterial, this reads the result from winEvaluation even after a logged failure.
+        /// Like getMaterial, this returns null when the dialog fails.
         /// </summary>
         public IES5EvaluationInfo getEvaluation(EvaluationShowMode evaluationMode = EvaluationShowMode.open, CoreService2Info cs2APIInfo = null)
         {
@@ -157,6 +157,7 @@ namespace HT_Mate
             catch (Exception ex)
             {
                 HiTeachEnvironment.writeLog(ex.Message, "HT_Mate.txt");
+                return null;
             }
             return winEvaluation.i5EvaluationInfo;
         }
@@ -164,8 +165,7 @@ namespace HT_Mate
         private bool disposedValue = false;
 
         /// <summary>
-        /// Only the roster and material handlers are cleared here; the evaluation handler stays
-        /// registered.
+        /// Clears the roster, material and evaluation handlers.
         /// </summary>
         public void Dispose()
         {
@@ -173,6 +173,7 @@ namespace HT_Mate
             {
                 HiTeachLink.setIes5ChangeEvent4Roster(null);
                 HiTeachLink.setIes5ChangeEvent4Material(null);
+                HiTeachLink.setIes5ChangeEvent4Evaluation(null);
                 disposedValue = true;
             }
         }
@@ -371,9 +372,8 @@ namespace HT_Mate
                     IES5name = ai.MeterialName;
 
                 object LessonRecordParamObject;
-                // Unlike the count above, this index is not guarded, so an empty ClassList throws
-                // here. The exception is logged and the method returns false.
-                if (ai.ClassList[0].Scope == EScope.school)
+                // Like the count above, an empty ClassList is allowed; it goes as "private".
+                if (ai.ClassList.Count > 0 && ai.ClassList[0].Scope == EScope.school)
                 {
 
                     LessonRecordParamObject = new

@@ -645,7 +645,7 @@ namespace HT_Mate
             {
                 if (sbjID == subjectInfo.id)
                 {
-                    if (kk > currExam.papers.Count - 1) ePI = null;
+                    if (currExam.papers == null || kk > currExam.papers.Count - 1) ePI = null;
                     else ePI = currExam.papers[kk];
                 }
 
@@ -1094,12 +1094,16 @@ namespace HT_Mate
                 {
                     // The action type is fixed at click time from the current exam and grant.
                     EvaActType = getEvaActType();
+                    // getStudentsList may switch grant_type; it is put back when the window stays
+                    // open.
+                    grantType grantTypeSel = grant_type;
 
                     isConfirmRun = true;
                     iesBtnConfirm.Cursor = Cursors.Wait;
                     this.Cursor = Cursors.Wait;
 
                     this.i5EvaluationInfo = new IES5EvaluationInfo();
+                    newClass = null;
 
                     // 1. 依目前選擇的科目取得對應考卷, PaperUrl 指向本地下載資料夾
                     int paperPtr = 0;
@@ -1108,8 +1112,8 @@ namespace HT_Mate
                     {
                         if (subjectIDCurr == esi.id)
                         {
-                            // An index past the end of papers yields null instead of throwing.
-                            if (paperPtr > currExam.papers.Count - 1) ePI = null;
+                            // No papers, or an index past their end, yields null instead of throwing.
+                            if (currExam.papers == null || paperPtr > currExam.papers.Count - 1) ePI = null;
                             else ePI = currExam.papers[paperPtr];
                         }
 
@@ -1194,8 +1198,9 @@ namespace HT_Mate
                         });
                     });
 
-                    // ePI is dereferenced here even when no paper was found above.
-                    this.ies5Dialog = new WinIESDialog(userCancel, ePI.name);
+                    // With no paper found above, the download below gets nothing and the error
+                    // message is shown.
+                    this.ies5Dialog = new WinIESDialog(userCancel, ePI?.name);
                     this.ies5Dialog.Owner = this;
                     this.ies5Dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     this.ies5Dialog.ShowDownload(mlARM.GetUIString("UISTRINGITEM005021"));
@@ -1288,13 +1293,12 @@ namespace HT_Mate
 
                             if (TeacherSchoolInfoResult.grades != null)
                             {
-                                // First() here throws if GradeID matches no grade. It is not
-                                // inside the try above.
+                                // A GradeID that matches no grade leaves GradeName null.
                                 if (!string.IsNullOrEmpty(newClass.GradeID))
                                     newClass.GradeName = TeacherSchoolInfoResult.grades
                                     .Where(grades => grades.id == newClass.GradeID)
                                     .Select(grades => grades.name)
-                                    .First();
+                                    .FirstOrDefault();
                             }
 
                             // GradeID is normalised to empty so consumers never see null.
@@ -1407,6 +1411,7 @@ namespace HT_Mate
                         };
                     }
 
+                    grant_type = grantTypeSel;
                     isConfirmRun = false;
                     iesBtnConfirm.Cursor = Cursors.Arrow;
                     this.Cursor = Cursors.Arrow;
