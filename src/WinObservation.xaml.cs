@@ -408,9 +408,8 @@ namespace HT_Mate
                 if (!isNullObsResult)
                 {
                     sbLog.Append(DateTime.Now.ToString("HH-mm-ss-fff") + "  HT5 IWB CallObsAPI with no data" + Environment.NewLine);
-                    // id_token is read for its Length before the empty check below, so a null
-                    // token throws here.
-                    sbLog.Append(DateTime.Now.ToString("HH-mm-ss-fff") + "  HiTeachLink.ies5Infos.id_token length : " + HiTeachLink.ies5Infos.id_token.Length.ToString() + Environment.NewLine);
+                    // A null token (not logged in) is logged as length 0.
+                    sbLog.Append(DateTime.Now.ToString("HH-mm-ss-fff") + "  HiTeachLink.ies5Infos.id_token length : " + (HiTeachLink.ies5Infos.id_token ?? "").Length.ToString() + Environment.NewLine);
                     sbLog.Append(DateTime.Now.ToString("HH-mm-ss-fff") + "  sokClassInfo.sn_shcool_id : " + sokClassInfo.sn_shcool_id + Environment.NewLine);
                     // 必要參數是否都有
                     bool canQryObsAPi = true;
@@ -1008,11 +1007,13 @@ namespace HT_Mate
                 }
 
                 SokRecButtonInfo sokData = JsonConvert.DeserializeObject<SokRecButtonInfo>(strSoc);
+                // Empty stored JSON gives no record, so the row is skipped.
+                if (sokData == null) continue;
                 bool isTempBlob = false;
                 // Removing the container URI leaves the path inside it; a path starting with
-                // "/temp/" marks an upload to the temp blob. blobUri and blob_uri must both be
-                // set, or this throws.
-                string s1 = sokData.blobUri.Replace(sokData.blob_uri, "");
+                // "/temp/" marks an upload to the temp blob. A record finished while not logged in
+                // has no container URI and is not a temp upload.
+                string s1 = string.IsNullOrEmpty(sokData.blob_uri) ? string.Empty : sokData.blobUri.Replace(sokData.blob_uri, "");
                 if (s1.StartsWith("/temp/"))
                 {
                     isTempBlob = true;
@@ -1288,8 +1289,8 @@ namespace HT_Mate
 
         private void BorderConfirm_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            // Starting needs a licence and no class already running. An exception here is caught
-            // with no message, so a failed roster read silently does nothing.
+            // Starting needs a licence and no class already running. An exception here (a failed
+            // roster read or start event) is shown in a message box and nothing starts.
             if (canSokClass)
             {
                 if (!isClassBegin)
@@ -1345,6 +1346,7 @@ namespace HT_Mate
                     }
                     catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message);
                     }
                 }
                 else

@@ -185,6 +185,7 @@ namespace HT_Mate
         /// <param name="bC"></param>
         public void setAthCheck(bool bR, bool bV, bool bC)
         {
+            if (bR) this.athCheckR.setISChecked(true);
             if (bV) this.athCheckV.setISChecked(true);
             if (bC) this.athCheckC.setISChecked(true);
         }
@@ -526,7 +527,7 @@ namespace HT_Mate
                             string zipFilPath = Path.Combine(Path.GetTempPath(), SokRecBtnInfo.ClassID + ".zip");
 
                             //Zip
-                            doZip(zipFilPath);
+                            bool isZipped = doZip(zipFilPath);
                         
                             // In no-video mode there is no blob video to wait for, so the pass is
                             // complete once the zip exists.
@@ -552,6 +553,9 @@ namespace HT_Mate
                             }
 
                             // 檢查全部條件
+                            // A zip that failed is not submitted: the pass stays not done.
+                            if (!isZipped) this.isAllDone = false;
+                            SokApiResult sokApiResult = null;
                             if (this.isAllDone)
                             {
                                 this.Dispatcher.Invoke(() =>
@@ -561,8 +565,14 @@ namespace HT_Mate
 
                                 //post到Sokrates API
                                 writeTmpLog("callSokAPI", "");
-                                SokApiResult sokApiResult = callSokAPI(zipFilPath);
+                                sokApiResult = callSokAPI(zipFilPath);
+                                // A call that throws (network error, timeout) gives null: the pass
+                                // is then not done, and the retry below sends it again.
+                                this.isAllDone = sokApiResult != null;
+                            }
 
+                            if (this.isAllDone)
+                            {
                                 this.SokRecBtnInfo.SokRecInfo.sokradeoInf.StatusCode = sokApiResult.StatusCode;
                                 this.SokRecBtnInfo.SokRecInfo.sokradeoInf.result = sokApiResult.result;
                                 this.SokRecBtnInfo.SokRecInfo.sokradeoInf.sokradeoLink = sokApiResult.sokradeoLink;
@@ -617,7 +627,9 @@ namespace HT_Mate
 
                 this.delogBatchJob(this.SokRecBtnInfo.ClassID);
             }
-            else
+            // Only the full pass (step 1) retries or gives up. A WinOBS pre-pass (step 0) that is
+            // not done leaves that to the full pass that follows it, so one retry chain runs.
+            else if (this.step == 1)
             {
                 //連續20分鐘都未完成則停止重試
                 if (retryCount < 120)
@@ -653,7 +665,7 @@ namespace HT_Mate
             }
         }
 
-        private void doZip( string zipFilPath  )
+        private bool doZip( string zipFilPath  )
         {
             writeTmpLog("doZip", "");
             
@@ -663,8 +675,7 @@ namespace HT_Mate
 
             string root_dir = SokRecBtnInfo.ActivityRecordFdr;
 
-            // A zip failure is only logged. JobProcess still goes on to submit whatever file path
-            // it built.
+            // A zip failure is logged and returned, so JobProcess does not submit the file.
             try
             {
                 using (FileStream fsOut = new FileStream(zipFilPath, FileMode.OpenOrCreate))  //zipFilename 存在時刪除，不存在時建立它
@@ -676,10 +687,12 @@ namespace HT_Mate
                 }
 
                 HiTeachEnvironment.writeLog("doZip success.", "OBS.log");
+                return true;
             }
             catch (Exception ex)
             {
                 HiTeachEnvironment.writeLog("doZip fail, exception : " + ex.Message, "OBS.log");
+                return false;
             }
         }
 
@@ -739,6 +752,9 @@ namespace HT_Mate
                         }
                         catch
                         {
+                            // A file that cannot be read fails the zip, so no incomplete archive
+                            // is submitted.
+                            throw;
                         }
                     }
                     else
@@ -762,6 +778,7 @@ namespace HT_Mate
                     }
                     catch
                     {
+                        throw;
                     }
                 }
                 
@@ -1151,11 +1168,12 @@ namespace HT_Mate
                         }
 
                         string rsPath = string.Empty;
-                        // Only zh-TW, zh-CN and en-US have a background image. For any other
-                        // language rsPath stays empty and source stays null.
+                        // Only zh-TW, zh-CN and en-US have a background image. Any other
+                        // language takes the zh-TW one, as run_Rscript runs the script in zh-TW.
                         switch (HiTeachEnvironment.Lang)
                         {
                             case "zh-TW":
+                            default:
                                 rsPath = Path.Combine(this.rSrcFdr, "eeeTW.png");
                                 break;
                             case "zh-CN":
@@ -1831,13 +1849,13 @@ namespace HT_Mate
                 HiTeachEnvironment.writeLog(SokRecBtnInfo.ClassID + "\\IES\\*.json 產生逾時." + "(等待時間 " + sw.Elapsed.TotalSeconds.ToString() + " secs." + ")", "OBS.log");
 
             
-            // Without a recorded cover image, the first file in Memo is copied as
-            // Record\CoverImage.jpg, so the upload still has a cover.
+            // Without a recorded cover image, the first file in Memo (when there is one) is copied
+            // as Record\CoverImage.jpg, so the upload still has a cover.
             string strCoverImage = System.IO.Path.Combine(SokRecBtnInfo.ActivityRecordFdr, "Record", "CoverImage.jpg");
             if (!System.IO.File.Exists(strCoverImage))
             {
                 string memoDir = System.IO.Path.Combine(SokRecBtnInfo.ActivityRecordFdr, "Memo");
-                var memoStrArry = System.IO.Directory.GetFiles(memoDir);
+                var memoStrArry = System.IO.Directory.Exists(memoDir) ? System.IO.Directory.GetFiles(memoDir) : new string[0];
                 if (memoStrArry.Length != 0)
                 {
                     
