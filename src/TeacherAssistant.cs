@@ -120,6 +120,9 @@ namespace HT_Mate
                     }
                     else
                         stdPic.bi = csImageDrawing.byteToBitmapImage(img);
+                    // The BitmapImage holds its own copy, so the GDI images are released here.
+                    bmp.Dispose();
+                    if (newbmp != null) newbmp.Dispose();
                 }
                 stdPicInfoList.Add(stdPic);
             }
@@ -665,7 +668,8 @@ namespace HT_Mate
 
 
                         // The spreadsheet is written only when both exam and activity summaries
-                        // were fetched; otherwise nothing is exported and the cursor is put back.
+                        // were fetched; otherwise nothing is exported, and the failure is recorded
+                        // and the cursor put back as for a failed export.
                         if (isHaveExam && isHaveActSummary)
                         {
                             Task task = new Task(() =>
@@ -684,7 +688,7 @@ namespace HT_Mate
                             });
                             task.Start();
                         }
-                        else uiCtrl.Cursor = Cursors.Arrow;
+                        else exportSummary2Excel2(uiCtrl, false, dlg.FileName);
                     }
                 }
             }

@@ -131,15 +131,18 @@ namespace HT_Mate
             if (grpOrStuID.StartsWith("grOUP:"))
             {
                 string groupID = grpOrStuID.Replace("grOUP:", "");
-                // Group buttons are updated directly, without going through the dispatcher as the
-                // member branch does.
-                foreach (ucGroupInfoButton uc in ucGroupInfoButtonList)
+                // Like the member branch, this goes through the dispatcher, so the group list is
+                // read on the UI thread, where showGrps fills it.
+                this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (uc.getGroupInfo().GroupID == groupID)
+                    foreach (ucGroupInfoButton uc in ucGroupInfoButtonList)
                     {
-                        uc.setIsBinded(true);
+                        if (uc.getGroupInfo().GroupID == groupID)
+                        {
+                            uc.setIsBinded(true);
+                        }
                     }
-                }
+                }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
             else
             {
@@ -493,9 +496,9 @@ namespace HT_Mate
             using (var snapshotStream = GrabSnapshotStream(targetVisual, m11,m22))
             {
                 snapshotStream.Position = 0;
-                // OpenOrCreate does not truncate. If an older, longer file already has this name,
-                // its extra bytes stay after the new PNG.
-                using (var fileStream = new FileStream(fileName, FileMode.OpenOrCreate))
+                // Create truncates, so an older, longer file with this name leaves no bytes after
+                // the new PNG.
+                using (var fileStream = new FileStream(fileName, FileMode.Create))
                 {
                     // The snapshot is copied one byte at a time. Length is read before the loop
                     // and the position was reset to 0, so every byte is copied exactly once.

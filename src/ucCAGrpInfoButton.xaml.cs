@@ -127,13 +127,16 @@ namespace HT_Mate
                 tbGroupName.Width = 122;
                 if (groupInfo.GroupID != "0")
                 {
-                    // When bGrpScore is false the score text is collapsed and never made visible
-                    // again here, so a later call with true sets the text while it stays hidden.
+                    // The score text and ID are shown again after an earlier call collapsed them.
                     if (bGrpScore)
+                    {
                         tbScore.Text = groupInfo.Score.ToString();
+                        tbScore.Visibility = Visibility.Visible;
+                    }
                     else
                         tbScore.Visibility = Visibility.Collapsed;
                     tbGroupID.Text = groupInfo.GroupID.Trim();
+                    tbGroupID.Visibility = Visibility.Visible;
                     SeparatorGroupID.Visibility = Visibility.Visible;
                 }
             }
@@ -182,11 +185,11 @@ namespace HT_Mate
                     {
                         // Each member's entry adds the group score too, so the result is member
                         // average plus group score: members scoring 3 and 5 with group score 2
-                        // give (5+7)/2 = 6. An empty member list divides by zero and shows NaN.
+                        // give (5+7)/2 = 6. A group with no members shows its group score.
                         total = total + v.Score + groupInfo.Score;
                     }
 
-                    avgScore = total / groupInfo.MemberList.Count;
+                    avgScore = groupInfo.MemberList.Count > 0 ? total / groupInfo.MemberList.Count : groupInfo.Score;
                     // AwayFromZero rounds 2.25 to 2.3, where the default banker's rounding would
                     // give 2.2.
                     tbScore.Text = Math.Round(avgScore, 1, MidpointRounding.AwayFromZero).ToString();
@@ -242,6 +245,7 @@ namespace HT_Mate
         private void Border_MouseUp(object sender, MouseButtonEventArgs e)
         {
             HT_Mate.GroupClickEventArgs r = new HT_Mate.GroupClickEventArgs(this.groupInfo);
+            _isDrop = false;
             Click?.Invoke(sender, r);
         }
 
@@ -266,8 +270,8 @@ namespace HT_Mate
             HT_Mate.GroupClickEventArgs r = new HT_Mate.GroupClickEventArgs(this.groupInfo);
             if (groupInfo.GroupID != "0")
             {
-                // isDrop stays true after a drop until a drop onto GroupID "0" resets it; plain
-                // clicks do not clear it.
+                // isDrop stays true after a drop until a plain click or a drop onto GroupID "0"
+                // resets it.
                 _isDrop = true;
                 Click?.Invoke(sender, r);
             }

@@ -85,6 +85,9 @@ namespace HT_Mate
         {
             topMbr = 0;
             rowCnt = 1;
+            // showGrps adds the group buttons again on each load, so the last load's are dropped.
+            gridMain.Children.Clear();
+            ucGroupInfoButtonList.Clear();
 
             tbNameList.Text = ci.ClassName;
             tbNameListLbl.Text = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005852");
@@ -126,14 +129,19 @@ namespace HT_Mate
             if (text.StartsWith("grOUP:"))
             {
                 string gid = text.Replace("grOUP:", "");
-                foreach (ucCAGrpInfoButton btnGrp in ucGroupInfoButtonList)
+                // The notice may come from another thread, so the group list is read on the UI
+                // thread, where showGrps fills it.
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    GroupInfo gi = btnGrp.getGroupInfo();
-                    if (gi.GroupID == gid)
+                    foreach (ucCAGrpInfoButton btnGrp in ucGroupInfoButtonList)
                     {
-                        btnGrp.setIsBinded(true);
+                        GroupInfo gi = btnGrp.getGroupInfo();
+                        if (gi.GroupID == gid)
+                        {
+                            btnGrp.setIsBinded(true);
+                        }
                     }
-                }
+                }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
             else
             {

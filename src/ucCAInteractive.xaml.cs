@@ -91,6 +91,9 @@ namespace HT_Mate
             // second Loaded would push the member area further down each time.
             topMbr = 0;
             rowCnt = 1;
+            // showGrps adds the group buttons again on each load, so the last load's are dropped.
+            gridMain.Children.Clear();
+            ucGroupInfoButtonList.Clear();
 
             tbNameList.Text = ci.ClassName;
             tbNameListLbl.Text = mlARM.GetUIString("UISTRINGITEM005852");
@@ -135,13 +138,18 @@ namespace HT_Mate
             if (str.StartsWith("grOUP:"))
             {
                 var gp_id = str.Replace("grOUP:", "");
-                foreach (ucCAGrpInfoButton btn in ucGroupInfoButtonList)
+                // The notice may come from another thread, so the group list is read on the UI
+                // thread, where showGrps fills it.
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (btn.getGroupInfo().GroupID == gp_id)
+                    foreach (ucCAGrpInfoButton btn in ucGroupInfoButtonList)
                     {
-                        btn.setIsBinded(true);
+                        if (btn.getGroupInfo().GroupID == gp_id)
+                        {
+                            btn.setIsBinded(true);
+                        }
                     }
-                }
+                }), DispatcherPriority.ApplicationIdle);
             }
             else
             {

@@ -90,6 +90,10 @@ namespace HT_Mate
             resetAllUnCall();
             // showGrps increments rowCnt and sets topMbr, so both must start fresh before it runs.
             topMbr = 0; rowCnt = 1;
+            // showGrps also adds the group buttons again, so the last load's leave gridMain,
+            // which holds the QR box as well.
+            foreach (ucCAGrpInfoButton btn in ucGroupInfoButtonList) gridMain.Children.Remove(btn);
+            ucGroupInfoButtonList.Clear();
 
             tbNameList.Text = ci.ClassName;
             tbNameListLbl.Text = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005852");
@@ -174,13 +178,18 @@ namespace HT_Mate
             if(inString.StartsWith("grOUP:"))
             {
                 string temp = inString.Replace("grOUP:", "");
-                foreach (ucCAGrpInfoButton  btn in ucGroupInfoButtonList)
-                {                    
-                    if (btn.getGroupInfo().GroupID == temp)
-                    {
-                        btn.setIsBinded(true);                        
+                // The notice may come from another thread, so the group list is read on the UI
+                // thread, where showGrps fills it.
+                this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
+                {
+                    foreach (ucCAGrpInfoButton  btn in ucGroupInfoButtonList)
+                    {                    
+                        if (btn.getGroupInfo().GroupID == temp)
+                        {
+                            btn.setIsBinded(true);                        
+                        }
                     }
-                }
+                }));
             }
             else
             {
@@ -621,7 +630,7 @@ namespace HT_Mate
             using (ms)
             {
                 ms.Position = 0;
-                using (FileStream fs = new FileStream(fileName, FileMode.OpenOrCreate))
+                using (FileStream fs = new FileStream(fileName, FileMode.Create))
                 {
                     // Copies the PNG from the memory stream one byte at a time, starting from
                     // position 0.

@@ -128,6 +128,7 @@ namespace HT_Mate
         private void Border_MouseUp(object sender, MouseButtonEventArgs e)
         {
             GroupClickEventArgs ie5Args = new GroupClickEventArgs(groupInfo);
+            _isDrop = false;
             if (Click != null) Click.Invoke(sender, ie5Args);
         }
 
@@ -148,7 +149,7 @@ namespace HT_Mate
 
         /// <summary>
         /// _isDrop is set before Click runs, so the handler reads isDrop as true for a drop and can
-        /// tell it apart from a plain click through Border_MouseUp.
+        /// tell it apart from a plain click through Border_MouseUp, which clears it.
         /// </summary>
         private void Grid_Drop(object sender, DragEventArgs e)
         {
