@@ -33,12 +33,7 @@ namespace HT_Mate
 
             string SampleFolder = "HiTeach/" + HT_ARM.HiTeachEnvironment.getShortLang();
 
-            // Only bkBlbFdr receives the awaited listing; blbFdr is assigned from it on the next
-            // line.
-            BlobFolder blbFdr, bkBlbFdr = await SampleClient.getBlobPubFdrAsync(sasUri, sasSign, SampleFolder); ;
-
-            blbFdr = bkBlbFdr;
-            bkBlbFdr = null; //記憶體早點釋出
+            BlobFolder blbFdr = await SampleClient.getBlobPubFdrAsync(sasUri, sasSign, SampleFolder);
 
             if (SampleClient.IsCancelRequested())
             {  //在取得 Samples blb 可用性 後，用戶已要求取消
