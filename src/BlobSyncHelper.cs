@@ -460,11 +460,10 @@ namespace HT_Mate
 
                         if (soklite)
                         {
-                            // The value counts minutes even though it is named hours. A 9 minute
-                            // activity skips the analysis and notification.
-                            int hours = (int)(ai.EndDateTime - ai.StartDateTime).TotalMinutes;
+                            // A 9 minute activity skips the analysis and notification.
+                            int minutes = (int)(ai.EndDateTime - ai.StartDateTime).TotalMinutes;
 
-                            if (hours >= 10)
+                            if (minutes >= 10)
                             {
                                 string notifiMemo = runSokLite(ai.ActivityRecordNumber);
                                 HiTeachEnvironment.writeLog("gen SokLite rult :" + Environment.NewLine + notifiMemo, "sokLite.log");
@@ -526,7 +525,7 @@ namespace HT_Mate
                                     HiTeachEnvironment.writeLog(geneFile + " not exist!", "sokLite.log");
                             }
                             else
-                                HiTeachEnvironment.writeLog("Notification not sent!, Because Activity Time < 10 Mins. ( " + hours.ToString() + " mins )", "sokLite.log");
+                                HiTeachEnvironment.writeLog("Notification not sent!, Because Activity Time < 10 Mins. ( " + minutes.ToString() + " mins )", "sokLite.log");
                         }
                     }
                 });
