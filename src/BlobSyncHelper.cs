@@ -186,8 +186,7 @@ namespace HT_Mate
 
         public static AzDataTools createAzDataTools()
         {
-            AzDataTools this_obj = new AzDataTools(blob_uri_teacher, blob_sas_teacher, classID, rootFolder, useTempBlob);
-            return this_obj;
+            return new AzDataTools(blob_uri_teacher, blob_sas_teacher, classID, rootFolder, useTempBlob);
         }
 
         /// <summary>
@@ -262,8 +261,7 @@ namespace HT_Mate
             FileInfo fi = new FileInfo(localFileFullPath);
             var blobFileName = HT_Remote.IES5.localPath2Blob(localFileFullPath, classID, true);
             AzureClient azureClient = new AzureClient();
-            bool isSyncSuccess = false;
-            isSyncSuccess = await azureClient.UploadBlobAsync(
+            bool isSyncSuccess = await azureClient.UploadBlobAsync(
                                 blob_uri_teacher,
                                 blob_sas_teacher,
                                 blobFolder,
@@ -305,14 +303,13 @@ namespace HT_Mate
             // classID comes in through localPath2Blob instead.
             string blobFolder = @"/" + examFolder + @"/" + classID;
             blobFolder = @examFolder;
-            bool isSyncSuccess = false;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
 
             // A local mover is used here, so cancelDiversityPush cannot stop this upload.
             AzureDataMovement azureDataMove = new AzureDataMovement();
             string blobFdr = blobFolder + "/" + HT_Remote.IES5.localPath2Blob(localFolderPath, classID, true);
-            isSyncSuccess = await azureDataMove.UploadDirectoryAsync(blob_uri_teacher, blob_sas_teacher, blobFdr, localFolderPath, null, true);
+            bool isSyncSuccess = await azureDataMove.UploadDirectoryAsync(blob_uri_teacher, blob_sas_teacher, blobFdr, localFolderPath, null, true);
 
             return isSyncSuccess;
         }
