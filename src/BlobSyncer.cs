@@ -502,11 +502,10 @@ namespace HT_Mate
 
                             si.RetryCount++;
                             string blobFdr = siBak.blobFolder;
-                            bool isSuccess = false;
                             // The blob target is the given folder plus the mapped local folder
                             // path, so the local folder name is kept under blobFolder.
                             blobFdr = siBak.blobFolder + "/" + HT_Remote.IES5.localPath2Blob(siBak.localFolder, siBak.ClassID);       //將此原本的敘述換成這行, sync/upload 才 OK.
-                            isSuccess = await azureDataMove.UploadDirectoryAsync(siBak.blob_uri, siBak.blob_sas, blobFdr, siBak.localFolder);
+                            bool isSuccess = await azureDataMove.UploadDirectoryAsync(siBak.blob_uri, siBak.blob_sas, blobFdr, siBak.localFolder);
                             if (isSuccess)
                             {
                                 si.SyncStatus = 5;
