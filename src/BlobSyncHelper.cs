@@ -299,10 +299,8 @@ namespace HT_Mate
 
         public static async Task<bool> syncFolder2blobAsync(string localFolderPath)
         {
-            // This value is replaced by the next line, so the class is not part of the folder. The
-            // classID comes in through localPath2Blob instead.
-            string blobFolder = @"/" + examFolder + @"/" + classID;
-            blobFolder = @examFolder;
+            // The class is not part of the folder; the classID comes in through localPath2Blob.
+            string blobFolder = examFolder;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
 
@@ -316,8 +314,7 @@ namespace HT_Mate
 
         public static void syncFolder2blob(Guid guid, string localFolderPath)
         {
-            string blobFolder = @"/" + examFolder + @"/" + classID;
-            blobFolder = @examFolder;
+            string blobFolder = examFolder;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
             BlobSyncer.SyncFdr2Blob(guid,
@@ -400,8 +397,7 @@ namespace HT_Mate
         /// </summary>
         public static void syncActivityRecord(Guid guid, ActivityInfo ai = null, string localFolderPath = null)
         {
-            string blobFolder = @"/" + examFolder + @"/" + classID;
-            blobFolder = @examFolder;
+            string blobFolder = examFolder;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
             if (localFolderPath == null)
