@@ -50,7 +50,7 @@ namespace HT_Mate
             {
                 // Each report counts one finished file regardless of its value, e.g. 3 of 12 files
                 // gives 3 * 100 / 12 = 25 percent.
-                Sampleprogress = new Progress<long>(uploadProgress =>
+                Sampleprogress = new Progress<long>(downloadProgress =>
                 {
                     long ratio = (++finFiles) * 100L / totFiles;
                     int ratioi = Convert.ToInt32(ratio);
@@ -98,9 +98,9 @@ namespace HT_Mate
 
             IProgress<long> Sampleprogress = null;
             // Passes on the bytes downloaded so far.
-            Sampleprogress = new Progress<long>(uploadProgress =>
+            Sampleprogress = new Progress<long>(downloadProgress =>
             {
-                int ratioi = Convert.ToInt32(uploadProgress);
+                int ratioi = Convert.ToInt32(downloadProgress);
                 if (progress != null) progress.Report(ratioi);
             });
 
