@@ -736,14 +736,14 @@ namespace HT_Mate
             SystemIO.delFilesOfDir(routputFdr);
 
             //copy soeRecord
-            string sokFdrPath = Path.Combine(HiTeachEnvironment.ARFolder, ActivityRecordNumber,
+            string sokRecordPath = Path.Combine(HiTeachEnvironment.ARFolder, ActivityRecordNumber,
                                               "Sokrates", "SokratesRecords.json");
-            FileInfo sokFdrInfo = new FileInfo(sokFdrPath);
+            FileInfo sokRecordInfo = new FileInfo(sokRecordPath);
             var rrecordFdr = Sokrates.getRrawdataFdr();
             var dstSokRdFile = Path.Combine(rrecordFdr, "en8261.json");
             // Overwrites the fixed input file name that the script reads. A missing
             // SokratesRecords.json throws here.
-            sokFdrInfo.CopyTo(dstSokRdFile, true);
+            sokRecordInfo.CopyTo(dstSokRdFile, true);
 
             var execotStr = Sokrates.run_Rscript(extFdr, "1");
 
