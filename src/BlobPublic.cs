@@ -33,12 +33,7 @@ namespace HT_Mate
 
             string SampleFolder = "HiTeach/" + HT_ARM.HiTeachEnvironment.getShortLang();
 
-            // Only bkBlbFdr receives the awaited listing; blbFdr is assigned from it on the next
-            // line.
-            BlobFolder blbFdr, bkBlbFdr = await SampleClient.getBlobPubFdrAsync(sasUri, sasSign, SampleFolder); ;
-
-            blbFdr = bkBlbFdr;
-            bkBlbFdr = null; //記憶體早點釋出
+            BlobFolder blbFdr = await SampleClient.getBlobPubFdrAsync(sasUri, sasSign, SampleFolder);
 
             if (SampleClient.IsCancelRequested())
             {  //在取得 Samples blb 可用性 後，用戶已要求取消
@@ -55,7 +50,7 @@ namespace HT_Mate
             {
                 // Each report counts one finished file regardless of its value, e.g. 3 of 12 files
                 // gives 3 * 100 / 12 = 25 percent.
-                Sampleprogress = new Progress<long>(uploadProgress =>
+                Sampleprogress = new Progress<long>(downloadProgress =>
                 {
                     long ratio = (++finFiles) * 100L / totFiles;
                     int ratioi = Convert.ToInt32(ratio);
@@ -103,9 +98,9 @@ namespace HT_Mate
 
             IProgress<long> Sampleprogress = null;
             // Passes on the bytes downloaded so far.
-            Sampleprogress = new Progress<long>(uploadProgress =>
+            Sampleprogress = new Progress<long>(downloadProgress =>
             {
-                int ratioi = Convert.ToInt32(uploadProgress);
+                int ratioi = Convert.ToInt32(downloadProgress);
                 if (progress != null) progress.Report(ratioi);
             });
 

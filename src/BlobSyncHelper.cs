@@ -186,8 +186,7 @@ namespace HT_Mate
 
         public static AzDataTools createAzDataTools()
         {
-            AzDataTools this_obj = new AzDataTools(blob_uri_teacher, blob_sas_teacher, classID, rootFolder, useTempBlob);
-            return this_obj;
+            return new AzDataTools(blob_uri_teacher, blob_sas_teacher, classID, rootFolder, useTempBlob);
         }
 
         /// <summary>
@@ -262,8 +261,7 @@ namespace HT_Mate
             FileInfo fi = new FileInfo(localFileFullPath);
             var blobFileName = HT_Remote.IES5.localPath2Blob(localFileFullPath, classID, true);
             AzureClient azureClient = new AzureClient();
-            bool isSyncSuccess = false;
-            isSyncSuccess = await azureClient.UploadBlobAsync(
+            bool isSyncSuccess = await azureClient.UploadBlobAsync(
                                 blob_uri_teacher,
                                 blob_sas_teacher,
                                 blobFolder,
@@ -301,26 +299,22 @@ namespace HT_Mate
 
         public static async Task<bool> syncFolder2blobAsync(string localFolderPath)
         {
-            // This value is replaced by the next line, so the class is not part of the folder. The
-            // classID comes in through localPath2Blob instead.
-            string blobFolder = @"/" + examFolder + @"/" + classID;
-            blobFolder = @examFolder;
-            bool isSyncSuccess = false;
+            // The class is not part of the folder; the classID comes in through localPath2Blob.
+            string blobFolder = examFolder;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
 
             // A local mover is used here, so cancelDiversityPush cannot stop this upload.
             AzureDataMovement azureDataMove = new AzureDataMovement();
             string blobFdr = blobFolder + "/" + HT_Remote.IES5.localPath2Blob(localFolderPath, classID, true);
-            isSyncSuccess = await azureDataMove.UploadDirectoryAsync(blob_uri_teacher, blob_sas_teacher, blobFdr, localFolderPath, null, true);
+            bool isSyncSuccess = await azureDataMove.UploadDirectoryAsync(blob_uri_teacher, blob_sas_teacher, blobFdr, localFolderPath, null, true);
 
             return isSyncSuccess;
         }
 
         public static void syncFolder2blob(Guid guid, string localFolderPath)
         {
-            string blobFolder = @"/" + examFolder + @"/" + classID;
-            blobFolder = @examFolder;
+            string blobFolder = examFolder;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
             BlobSyncer.SyncFdr2Blob(guid,
@@ -403,8 +397,7 @@ namespace HT_Mate
         /// </summary>
         public static void syncActivityRecord(Guid guid, ActivityInfo ai = null, string localFolderPath = null)
         {
-            string blobFolder = @"/" + examFolder + @"/" + classID;
-            blobFolder = @examFolder;
+            string blobFolder = examFolder;
             if (useTempBlob)
                 blobFolder = tmpBlobFdr + blobFolder;
             if (localFolderPath == null)
@@ -460,11 +453,10 @@ namespace HT_Mate
 
                         if (soklite)
                         {
-                            // The value counts minutes even though it is named hours. A 9 minute
-                            // activity skips the analysis and notification.
-                            int hours = (int)(ai.EndDateTime - ai.StartDateTime).TotalMinutes;
+                            // A 9 minute activity skips the analysis and notification.
+                            int minutes = (int)(ai.EndDateTime - ai.StartDateTime).TotalMinutes;
 
-                            if (hours >= 10)
+                            if (minutes >= 10)
                             {
                                 string notifiMemo = runSokLite(ai.ActivityRecordNumber);
                                 HiTeachEnvironment.writeLog("gen SokLite rult :" + Environment.NewLine + notifiMemo, "sokLite.log");
@@ -526,7 +518,7 @@ namespace HT_Mate
                                     HiTeachEnvironment.writeLog(geneFile + " not exist!", "sokLite.log");
                             }
                             else
-                                HiTeachEnvironment.writeLog("Notification not sent!, Because Activity Time < 10 Mins. ( " + hours.ToString() + " mins )", "sokLite.log");
+                                HiTeachEnvironment.writeLog("Notification not sent!, Because Activity Time < 10 Mins. ( " + minutes.ToString() + " mins )", "sokLite.log");
                         }
                     }
                 });
@@ -744,14 +736,14 @@ namespace HT_Mate
             SystemIO.delFilesOfDir(routputFdr);
 
             //copy soeRecord
-            string sokFdrPath = Path.Combine(HiTeachEnvironment.ARFolder, ActivityRecordNumber,
+            string sokRecordPath = Path.Combine(HiTeachEnvironment.ARFolder, ActivityRecordNumber,
                                               "Sokrates", "SokratesRecords.json");
-            FileInfo sokFdrInfo = new FileInfo(sokFdrPath);
+            FileInfo sokRecordInfo = new FileInfo(sokRecordPath);
             var rrecordFdr = Sokrates.getRrawdataFdr();
             var dstSokRdFile = Path.Combine(rrecordFdr, "en8261.json");
             // Overwrites the fixed input file name that the script reads. A missing
             // SokratesRecords.json throws here.
-            sokFdrInfo.CopyTo(dstSokRdFile, true);
+            sokRecordInfo.CopyTo(dstSokRdFile, true);
 
             var execotStr = Sokrates.run_Rscript(extFdr, "1");
 
