@@ -148,18 +148,18 @@ namespace HT_Mate
                 index++;
                 if (!string.IsNullOrEmpty(mbr.groupId)) {
                     bool exist = false;
-                    Ies5Group foupID = null;
+                    Ies5Group foundGroup = null;
                     // The scan finishes the whole list. The first non-empty groupName seen for a
                     // groupId is kept and later names are ignored.
                     foreach (Ies5Group gg in g) {
                         if (gg.groupId == mbr.groupId) {
                             exist = true;
-                            foupID = gg;
+                            foundGroup = gg;
                         }
                     }
                     if (exist) {
-                        if ((foupID.groupName == null) || (foupID.groupName.Length == 0)) {
-                            foupID.groupName = mbr.groupName;
+                        if ((foundGroup.groupName == null) || (foundGroup.groupName.Length == 0)) {
+                            foundGroup.groupName = mbr.groupName;
                         }
                     }
                     else {
@@ -260,16 +260,16 @@ namespace HT_Mate
                 index++;
                 if (!string.IsNullOrEmpty(mbr.groupId)) {
                     bool exist = false;
-                    Ies5Group foupID = null;
+                    Ies5Group foundGroup = null;
                     foreach (Ies5Group gg in g) {
                         if (gg.groupId == mbr.groupId) {
                             exist = true;
-                            foupID = gg;
+                            foundGroup = gg;
                         }
                     }
                     if (exist) {
-                        if ((foupID.groupName == null) || (foupID.groupName.Length == 0)) {
-                            foupID.groupName = mbr.groupName;
+                        if ((foundGroup.groupName == null) || (foundGroup.groupName.Length == 0)) {
+                            foundGroup.groupName = mbr.groupName;
                         }
                     }
                     else {
@@ -546,20 +546,20 @@ namespace HT_Mate
                 if (mbr.groupId > 0)
                 {
                     bool exist = false;
-                    Ies5Group foupID = null;
+                    Ies5Group foundGroup = null;
                     foreach (Ies5Group gg in g)
                     {
                         if (gg.groupId == mbr.groupId.ToString())
                         {
                             exist = true;
-                            foupID = gg;
+                            foundGroup = gg;
                         }
                     }
                     if (exist)
                     {
-                        if ((foupID.groupName == null) || (foupID.groupName.Length == 0))
+                        if ((foundGroup.groupName == null) || (foundGroup.groupName.Length == 0))
                         {
-                            foupID.groupName = mbr.groupName;
+                            foundGroup.groupName = mbr.groupName;
                         }
                     }
                     else
