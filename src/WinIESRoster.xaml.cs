@@ -728,21 +728,21 @@ namespace HT_Mate
 
             if (!string.IsNullOrEmpty(wndDynamicClass.dynamicClassName))
             {
-                int mRow = 0;
-                int mCol = 0;
+                int iGroup = 0;
+                int iMbrs = 0;
                 try
                 {
                     // A bad or missing combo value falls back to 6 groups and 60 members.
-                    mRow = Convert.ToInt32(wndDynamicClass.cboGroup.SelectedValue);
-                    mCol = Convert.ToInt32(wndDynamicClass.cboMbrs.SelectedValue);
+                    iGroup = Convert.ToInt32(wndDynamicClass.cboGroup.SelectedValue);
+                    iMbrs = Convert.ToInt32(wndDynamicClass.cboMbrs.SelectedValue);
                 }
                 catch
                 {
-                    mRow = 6;
-                    mCol = 60;
+                    iGroup = 6;
+                    iMbrs = 60;
                 }
 
-                this.newClass = Mapping.newDynamicClassItem(wndDynamicClass.dynamicClassName, mRow, mCol);
+                this.newClass = Mapping.newDynamicClassItem(wndDynamicClass.dynamicClassName, iGroup, iMbrs);
                 string strMemberPhoto = this.login_picture;
                 Mapping.updateHostList(this.newClass, login_name, strMemberPhoto);
                 TeacherAssistant.resetStdPicInfoList();
