@@ -879,27 +879,27 @@ namespace HT_Mate
         {
             showCover(true);
             string strBtnName = (e as IES5BtnEventArgs).Text;
-            // lstBtnName stays empty for the quick-class tab, so a click there has no effect.
-            List<ucIES5ClassInfoBtn> lstBtnName = new List<ucIES5ClassInfoBtn>();
+            // lstBtnList stays empty for the quick-class tab, so a click there has no effect.
+            List<ucIES5ClassInfoBtn> lstBtnList = new List<ucIES5ClassInfoBtn>();
             if (this.classType == 1)
             {
-                lstBtnName = this.btnClassInfoListSchool;
+                lstBtnList = this.btnClassInfoListSchool;
                 this.tbConfirm1.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
                 this.iesBtnClass1 = null;
             }
             else if (this.classType == 2)
             {
-                lstBtnName = this.btnClassInfoListTeacher;
+                lstBtnList = this.btnClassInfoListTeacher;
                 this.tbConfirm2.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
                 this.iesBtnClass2 = null;
             }
             else if(this.classType == 3)
             {
-                lstBtnName = this.btnClassInfoListLocal;
+                lstBtnList = this.btnClassInfoListLocal;
                 this.tbConfirm3.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
                 this.iesBtnClass3 = null;
             }
-            foreach (ucIES5ClassInfoBtn i in lstBtnName)
+            foreach (ucIES5ClassInfoBtn i in lstBtnList)
             {
                 if (i.Name == strBtnName)
                 {
@@ -1217,13 +1217,13 @@ namespace HT_Mate
                         {
                             // Each photo is first saved as "<SeatID>.png". It is renamed only
                             // after the response Content-Type is known.
-                            string strSaveMate1SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
+                            string strSavedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
                             // A failed photo skips only that student.
-                            try { webClient.DownloadFile(urlPhoto, strSaveMate1SeatIDPic); }
+                            try { webClient.DownloadFile(urlPhoto, strSavedSeatIDPic); }
                             catch (Exception) { continue; }
 
                             string contentType = webClient.ResponseHeaders["Content-Type"];
-                            string strRenameMate2SeatIDPic = String.Empty;
+                            string strRenamedSeatIDPic = String.Empty;
                             if (!string.IsNullOrEmpty(contentType))
                             {
                                 bool isOK = false;
@@ -1231,19 +1231,19 @@ namespace HT_Mate
                                 {
                                     case "image/png":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
                                         break;
                                     case "image/jpeg":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpeg");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpeg");
                                         break;
                                     case "image/jpg":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpg");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpg");
                                         break;
                                     case "image/gif":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".gif");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".gif");
                                         break;
                                 }
                                 // Content types other than png, jpeg, jpg and gif leave the file
@@ -1251,13 +1251,13 @@ namespace HT_Mate
                                 // event.
                                 if (isOK)
                                 {
-                                    if (File.Exists(strSaveMate1SeatIDPic))
+                                    if (File.Exists(strSavedSeatIDPic))
                                     {
                                         // For png the saved path already matches, so no move is
                                         // made. Moving onto the same path would throw.
-                                        if (strSaveMate1SeatIDPic != strRenameMate2SeatIDPic)
-                                            File.Move(strSaveMate1SeatIDPic, strRenameMate2SeatIDPic);
-                                        TeacherAssistant.addIESStdPicInfo(mi.SeatID.ToString(), strRenameMate2SeatIDPic);
+                                        if (strSavedSeatIDPic != strRenamedSeatIDPic)
+                                            File.Move(strSavedSeatIDPic, strRenamedSeatIDPic);
+                                        TeacherAssistant.addIESStdPicInfo(mi.SeatID.ToString(), strRenamedSeatIDPic);
                                         TeacherAssistant.OnRecivePicLoadedEvent(mi.SeatID.ToString());
                                     }
                                 }
