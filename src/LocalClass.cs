@@ -27,11 +27,11 @@ namespace HT_Mate
             else
             {
                 User32.COPYDATASTRUCT cd4R2;
-                string strRepor = "startRosterReport";
-                byte[] sarrReport = System.Text.Encoding.Default.GetBytes(strRepor);
+                string strReport = "startRosterReport";
+                byte[] sarrReport = System.Text.Encoding.Default.GetBytes(strReport);
                 int len = sarrReport.Length;
                 cd4R2.dwData = (IntPtr)100;
-                cd4R2.lpData = strRepor;
+                cd4R2.lpData = strReport;
                 // The length counts bytes in the default encoding plus one for the terminator.
                 cd4R2.cbData = len + 1;
                 User32.SendMessage(hd, (int)User32.WM.COPYDATA, 0, ref cd4R2);
