@@ -60,10 +60,10 @@ namespace HT_Mate
       tbDynamicClassName.Text = mlARM.GetUIString("UISTRINGITEM005004");
 
       // Classes whose limit passed 120 get 18 group choices instead of 12.
-      int Group = 12;
-      if(maxMbrs>120) Group = 18;
+      int maxGroups = 12;
+      if(maxMbrs>120) maxGroups = 18;
 
-      for (int i = 1; i <= Group; i++)
+      for (int i = 1; i <= maxGroups; i++)
       {
         cboGroup.Items.Add(i.ToString());
       }
