@@ -156,7 +156,7 @@ namespace HT_Mate
                     System.Windows.Controls.TextBlock tbIES = (System.Windows.Controls.TextBlock)q;
                     this.PopupWindow.IsOpen = true;
                     this.lblInfo.Content = tbIES.ToolTip;
-                    Point qOffset = Mouse.GetPosition((IInputElement)Application.Current.MainWindow);
+                    Point qOffset = Mouse.GetPosition(Application.Current.MainWindow);
                     this.PopupWindow.HorizontalOffset = qOffset.X - 180;
                     this.PopupWindow.VerticalOffset = qOffset.Y + 25;
                 }

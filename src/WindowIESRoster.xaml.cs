@@ -272,7 +272,7 @@ namespace HT_Mate
                 }
             }
 
-            ((FrameworkElement)iesBtnConfirm).Name = "btnConfirm";
+            iesBtnConfirm.Name = "btnConfirm";
 
             // This reads the selection left by the show* call, but those build their panels in a
             // queued dispatcher callback, so at this point the selection may still be the one
@@ -288,7 +288,7 @@ namespace HT_Mate
 
             // 動態製作取消按鈕
             ucIES5ClassButton iesBtnCancel = new ucIES5ClassButton("btnCancel", "UISTRINGITEM001312", new RoutedEventHandler(btnClose_Click), ucIES5ClassButton.Ies5ButonType.Confirm);
-            ((FrameworkElement)iesBtnCancel).Name = "btnCancel";
+            iesBtnCancel.Name = "btnCancel";
             iesBtnCancel.Margin = new Thickness(12, 0, 0, 0);
 
             stkPnlConfirm.Children.Add(iesBtnCancel);
@@ -416,7 +416,7 @@ namespace HT_Mate
         {
             // Task.Run only queues the UI work and returns, so awaiting this method does not wait
             // for the panels to be built.
-            await Task.Run((Action)(() =>
+            await Task.Run(() =>
             {
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
@@ -466,7 +466,7 @@ namespace HT_Mate
                                         btnSubject_Click,
                                         ucIES5ClassButton.Ies5ButonType.Subject,isAllowClick
                                         );
-                                    ((FrameworkElement)iesBtnSubject).Name = "btnSubject" + subjectPtr.ToString();
+                                    iesBtnSubject.Name = "btnSubject" + subjectPtr.ToString();
 
                                     if (!isfirst)
                                     {
@@ -545,7 +545,7 @@ namespace HT_Mate
                         }
                     }
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
-            }));
+            });
 
 
 
@@ -555,7 +555,7 @@ namespace HT_Mate
         // 顯示本機班級清單
         private async Task showLocalClass()
         {
-            await Task.Run((Action)(() =>
+            await Task.Run(() =>
             {
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
@@ -565,7 +565,7 @@ namespace HT_Mate
                     List<localGroupInfo> localGroupInfoItems = null;
 
                     if (HiTeachLink.ConnectStatus.isIes5LoginSuccess())
-                        localGroupInfoItems = Groups.getHTGroups((string)HiTeachLink.ies5Infos.teacher_uri);
+                        localGroupInfoItems = Groups.getHTGroups(HiTeachLink.ies5Infos.teacher_uri);
                     else
                         localGroupInfoItems = Groups.getHTGroups();
 
@@ -592,7 +592,7 @@ namespace HT_Mate
                             ucIES5ClassInfoBtn iesBtnClassInfo = new ucIES5ClassInfoBtn("btnClass" + x.ToString(), cls.Class, "", cls.MemberCount, cls.GroupCount, btnClass_Click, true);
                             // Local group ids are integers; they are stored as strings here and
                             // converted back with Convert.ToInt32 when the roster is read.
-                            iesBtnClassInfo.setStuListId((string)cls.GroupID.ToString(), false);
+                            iesBtnClassInfo.setStuListId(cls.GroupID.ToString(), false);
                             iesBtnClassInfo.Margin = new Thickness(0, 0, 0, 10);
                             iesBtnClassInfo.classID = cls.GroupID.ToString();
                             iesBtnClassInfo.ies5ExtraInfo.courseName = string.Empty;
@@ -619,7 +619,7 @@ namespace HT_Mate
                         }
                     }
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
-            }));
+            });
         }
 
 
@@ -703,7 +703,7 @@ namespace HT_Mate
         // 顯示老師班級
         private async Task showTeacherClass()
         {
-            await Task.Run((Action)(() =>
+            await Task.Run(() =>
             {
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
@@ -760,7 +760,7 @@ namespace HT_Mate
                         }
                     }
                 }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
-            }));
+            });
         }
 
 
@@ -812,7 +812,7 @@ namespace HT_Mate
 
             foreach (ucIES5ClassButton cb in btnSubjectList)
             {
-                if (((FrameworkElement)cb).Name == tag)
+                if (cb.Name == tag)
                 {
                     cb.isSelect = true;
                     subjectIDCurr = cb.subjectID;
@@ -878,7 +878,7 @@ namespace HT_Mate
 
             foreach (ucIES5ClassInfoBtn btn in btnClassInfoList)
             {
-                if (((FrameworkElement)btn).Name == btnName)
+                if (btn.Name == btnName)
                 {
                     // The selection is taken from the clicked button, and confirm is enabled only
                     // if that class has students.
