@@ -515,8 +515,7 @@ namespace HT_Mate
                         {
                             if (s.periodId == periodCurr)
                             {
-                                bool b = false;
-                                ucIES5ClassButton btn = new ucIES5ClassButton("btnSubject" + subjectPtr.ToString(), s.name, new RoutedEventHandler(btnSubject_Click), ucIES5ClassButton.Ies5ButonType.Subject, b);
+                                ucIES5ClassButton btn = new ucIES5ClassButton("btnSubject" + subjectPtr.ToString(), s.name, new RoutedEventHandler(btnSubject_Click), ucIES5ClassButton.Ies5ButonType.Subject, false);
                                 btn.Name = "btnSubject" + subjectPtr.ToString();
                                 if (!isFirst)
                                 {
@@ -743,8 +742,7 @@ namespace HT_Mate
                 }
 
                 this.newClass = Mapping.newDynamicClassItem(wndDynamicClass.dynamicClassName, iGroup, iMbrs);
-                string strMemberPhoto = this.login_picture;
-                Mapping.updateHostList(this.newClass, login_name, strMemberPhoto);
+                Mapping.updateHostList(this.newClass, login_name, this.login_picture);
                 TeacherAssistant.resetStdPicInfoList();
                 i5.Dispose();
                 this.Close();
@@ -1175,8 +1173,7 @@ namespace HT_Mate
                         showCover(false);
                         return;
                     }
-                        string strMemberPhoto = this.login_picture;
-                        Mapping.updateHostList(newClass, login_name, strMemberPhoto);
+                        Mapping.updateHostList(newClass, login_name, this.login_picture);
                         TeacherAssistant.resetStdPicInfoList();
 
                         Task dlPicTask = new Task(() =>

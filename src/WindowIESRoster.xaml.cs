@@ -459,12 +459,11 @@ namespace HT_Mate
                                 // decides which classes are listed below.
                                 if (subjects.periodId == periodCurr)
                                 {
-                                    bool isAllowClick = false;
                                     ucIES5ClassButton iesBtnSubject =
                                         new ucIES5ClassButton("btnSubject" + subjectPtr.ToString(),
                                         subjects.name,
                                         btnSubject_Click,
-                                        ucIES5ClassButton.Ies5ButonType.Subject,isAllowClick
+                                        ucIES5ClassButton.Ies5ButonType.Subject,false
                                         );
                                     iesBtnSubject.Name = "btnSubject" + subjectPtr.ToString();
 
@@ -1229,9 +1228,7 @@ namespace HT_Mate
 
                     }
 
-                    string login_pic = login_picture;
-
-                    Mapping.updateHostList(newClass, login_name, login_pic);
+                    Mapping.updateHostList(newClass, login_name, login_picture);
 
                     if (grant_type == "school")
                     {
@@ -1279,7 +1276,6 @@ namespace HT_Mate
                             subjectInfo subject = TeacherSchoolInfoResult.subjects.Where(subjects => subjects.id == subjectIDCurr).First();
                             newClass.SubjectID = subject.id;
                             newClass.SubjectName =subject.name;
-                            subject = null;
                         }
 
                     }
@@ -1287,9 +1283,6 @@ namespace HT_Mate
                         newClass.StuListID = String.Empty;
                     else
                         newClass.StuListID = stuListIdSel;
-
-
-                    login_pic = null; ;
                 }
 
                 // i5 is disposed before closing on every exit path (confirm, cancel, X and
@@ -1365,9 +1358,7 @@ namespace HT_Mate
 
                 newClass = Mapping.newDynamicClassItem(wdc.dynamicClassName, iGroup, iMbrs);
 
-                string login_pic = login_picture;
-
-                Mapping.updateHostList(newClass, login_name, login_pic);
+                Mapping.updateHostList(newClass, login_name, login_picture);
 
                 i5.Dispose();
                 Close();
