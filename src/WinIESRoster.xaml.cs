@@ -462,7 +462,7 @@ namespace HT_Mate
                                         if (!bti.MD5ContHashB64.Equals(strMD5)) isMD5AllSame = false;
                                     }
 
-                                    bool b = BlobSync.syncBlobRoser(HiTeachLink.ies5Infos.teacher_uri);
+                                    BlobSync.syncBlobRoser(HiTeachLink.ies5Infos.teacher_uri);
                                     // Non-short-circuit & is used, but both operands are plain
                                     // bools, so it gives the same result as &&.
                                     if (BlobSync.isSyncBlobRoserSuccess & isMD5AllSame) isSyncLocalClassSuccess = true;
