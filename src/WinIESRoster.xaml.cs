@@ -156,7 +156,7 @@ namespace HT_Mate
                     System.Windows.Controls.TextBlock tbIES = (System.Windows.Controls.TextBlock)q;
                     this.PopupWindow.IsOpen = true;
                     this.lblInfo.Content = tbIES.ToolTip;
-                    Point qOffset = Mouse.GetPosition((IInputElement)Application.Current.MainWindow);
+                    Point qOffset = Mouse.GetPosition(Application.Current.MainWindow);
                     this.PopupWindow.HorizontalOffset = qOffset.X - 180;
                     this.PopupWindow.VerticalOffset = qOffset.Y + 25;
                 }
@@ -462,7 +462,7 @@ namespace HT_Mate
                                         if (!bti.MD5ContHashB64.Equals(strMD5)) isMD5AllSame = false;
                                     }
 
-                                    bool b = BlobSync.syncBlobRoser(HiTeachLink.ies5Infos.teacher_uri);
+                                    BlobSync.syncBlobRoser(HiTeachLink.ies5Infos.teacher_uri);
                                     // Non-short-circuit & is used, but both operands are plain
                                     // bools, so it gives the same result as &&.
                                     if (BlobSync.isSyncBlobRoserSuccess & isMD5AllSame) isSyncLocalClassSuccess = true;
@@ -515,8 +515,7 @@ namespace HT_Mate
                         {
                             if (s.periodId == periodCurr)
                             {
-                                bool b = false;
-                                ucIES5ClassButton btn = new ucIES5ClassButton("btnSubject" + subjectPtr.ToString(), s.name, new RoutedEventHandler(btnSubject_Click), ucIES5ClassButton.Ies5ButonType.Subject, b);
+                                ucIES5ClassButton btn = new ucIES5ClassButton("btnSubject" + subjectPtr.ToString(), s.name, new RoutedEventHandler(btnSubject_Click), ucIES5ClassButton.Ies5ButonType.Subject, false);
                                 btn.Name = "btnSubject" + subjectPtr.ToString();
                                 if (!isFirst)
                                 {
@@ -728,23 +727,22 @@ namespace HT_Mate
 
             if (!string.IsNullOrEmpty(wndDynamicClass.dynamicClassName))
             {
-                int mRow = 0;
-                int mCol = 0;
+                int iGroup = 0;
+                int iMbrs = 0;
                 try
                 {
                     // A bad or missing combo value falls back to 6 groups and 60 members.
-                    mRow = Convert.ToInt32(wndDynamicClass.cboGroup.SelectedValue);
-                    mCol = Convert.ToInt32(wndDynamicClass.cboMbrs.SelectedValue);
+                    iGroup = Convert.ToInt32(wndDynamicClass.cboGroup.SelectedValue);
+                    iMbrs = Convert.ToInt32(wndDynamicClass.cboMbrs.SelectedValue);
                 }
                 catch
                 {
-                    mRow = 6;
-                    mCol = 60;
+                    iGroup = 6;
+                    iMbrs = 60;
                 }
 
-                this.newClass = Mapping.newDynamicClassItem(wndDynamicClass.dynamicClassName, mRow, mCol);
-                string strMemberPhoto = this.login_picture;
-                Mapping.updateHostList(this.newClass, login_name, strMemberPhoto);
+                this.newClass = Mapping.newDynamicClassItem(wndDynamicClass.dynamicClassName, iGroup, iMbrs);
+                Mapping.updateHostList(this.newClass, login_name, this.login_picture);
                 TeacherAssistant.resetStdPicInfoList();
                 i5.Dispose();
                 this.Close();
@@ -879,27 +877,27 @@ namespace HT_Mate
         {
             showCover(true);
             string strBtnName = (e as IES5BtnEventArgs).Text;
-            // lstBtnName stays empty for the quick-class tab, so a click there has no effect.
-            List<ucIES5ClassInfoBtn> lstBtnName = new List<ucIES5ClassInfoBtn>();
+            // lstBtnList stays empty for the quick-class tab, so a click there has no effect.
+            List<ucIES5ClassInfoBtn> lstBtnList = new List<ucIES5ClassInfoBtn>();
             if (this.classType == 1)
             {
-                lstBtnName = this.btnClassInfoListSchool;
+                lstBtnList = this.btnClassInfoListSchool;
                 this.tbConfirm1.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
                 this.iesBtnClass1 = null;
             }
             else if (this.classType == 2)
             {
-                lstBtnName = this.btnClassInfoListTeacher;
+                lstBtnList = this.btnClassInfoListTeacher;
                 this.tbConfirm2.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
                 this.iesBtnClass2 = null;
             }
             else if(this.classType == 3)
             {
-                lstBtnName = this.btnClassInfoListLocal;
+                lstBtnList = this.btnClassInfoListLocal;
                 this.tbConfirm3.Foreground = (new BrushConverter().ConvertFrom("#F2F2F2") as SolidColorBrush);
                 this.iesBtnClass3 = null;
             }
-            foreach (ucIES5ClassInfoBtn i in lstBtnName)
+            foreach (ucIES5ClassInfoBtn i in lstBtnList)
             {
                 if (i.Name == strBtnName)
                 {
@@ -1175,8 +1173,7 @@ namespace HT_Mate
                         showCover(false);
                         return;
                     }
-                        string strMemberPhoto = this.login_picture;
-                        Mapping.updateHostList(newClass, login_name, strMemberPhoto);
+                        Mapping.updateHostList(newClass, login_name, this.login_picture);
                         TeacherAssistant.resetStdPicInfoList();
 
                         Task dlPicTask = new Task(() =>
@@ -1217,13 +1214,13 @@ namespace HT_Mate
                         {
                             // Each photo is first saved as "<SeatID>.png". It is renamed only
                             // after the response Content-Type is known.
-                            string strSaveMate1SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
+                            string strSavedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
                             // A failed photo skips only that student.
-                            try { webClient.DownloadFile(urlPhoto, strSaveMate1SeatIDPic); }
+                            try { webClient.DownloadFile(urlPhoto, strSavedSeatIDPic); }
                             catch (Exception) { continue; }
 
                             string contentType = webClient.ResponseHeaders["Content-Type"];
-                            string strRenameMate2SeatIDPic = String.Empty;
+                            string strRenamedSeatIDPic = String.Empty;
                             if (!string.IsNullOrEmpty(contentType))
                             {
                                 bool isOK = false;
@@ -1231,19 +1228,19 @@ namespace HT_Mate
                                 {
                                     case "image/png":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".png");
                                         break;
                                     case "image/jpeg":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpeg");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpeg");
                                         break;
                                     case "image/jpg":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpg");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".jpg");
                                         break;
                                     case "image/gif":
                                         isOK = true;
-                                        strRenameMate2SeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".gif");
+                                        strRenamedSeatIDPic = Path.Combine(tmpPath, mi.SeatID.ToString() + ".gif");
                                         break;
                                 }
                                 // Content types other than png, jpeg, jpg and gif leave the file
@@ -1251,13 +1248,13 @@ namespace HT_Mate
                                 // event.
                                 if (isOK)
                                 {
-                                    if (File.Exists(strSaveMate1SeatIDPic))
+                                    if (File.Exists(strSavedSeatIDPic))
                                     {
                                         // For png the saved path already matches, so no move is
                                         // made. Moving onto the same path would throw.
-                                        if (strSaveMate1SeatIDPic != strRenameMate2SeatIDPic)
-                                            File.Move(strSaveMate1SeatIDPic, strRenameMate2SeatIDPic);
-                                        TeacherAssistant.addIESStdPicInfo(mi.SeatID.ToString(), strRenameMate2SeatIDPic);
+                                        if (strSavedSeatIDPic != strRenamedSeatIDPic)
+                                            File.Move(strSavedSeatIDPic, strRenamedSeatIDPic);
+                                        TeacherAssistant.addIESStdPicInfo(mi.SeatID.ToString(), strRenamedSeatIDPic);
                                         TeacherAssistant.OnRecivePicLoadedEvent(mi.SeatID.ToString());
                                     }
                                 }
