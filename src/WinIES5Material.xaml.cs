@@ -31,7 +31,7 @@ namespace HT_Mate
 
         ucIES5ClassButton iesBtnLocalMaterial = null;
 
-        iesviewer obj01;
+        iesviewer materialViewer;
         public ies_download_data seletedMaterail = new ies_download_data();
 
         private IES5 i5;
@@ -43,7 +43,7 @@ namespace HT_Mate
         {
 
             this.InitializeComponent(); this.i5 = i5;
-            obj01 = new iesviewer(this.share_material_file_link_acting1, tablst0, supportFileExtArray, false, false);
+            materialViewer = new iesviewer(this.share_material_file_link_acting1, tablst0, supportFileExtArray, false, false);
 
             this.supportFileExtArray = supportFileExtArray;
             this.materialMode = materialMode;
@@ -55,12 +55,12 @@ namespace HT_Mate
         /// Callback from the material browser. Any non-empty url closes the window, and the caller
         /// reads seletedMaterail; an empty url keeps the window open with that item stored.
         /// </summary>
-        private void share_material_file_link_acting1(string type0, object og0)
+        private void share_material_file_link_acting1(string type, object item)
         {
-            this.seletedMaterail = og0 as ies_download_data;
-            // Casts og0 again without a null check, so a payload that is not ies_download_data
+            this.seletedMaterail = item as ies_download_data;
+            // Casts item again without a null check, so a payload that is not ies_download_data
             // throws here.
-            if (!string.IsNullOrEmpty((og0 as ies_download_data).url))
+            if (!string.IsNullOrEmpty((item as ies_download_data).url))
             {
                 this.Close();
             }
@@ -76,7 +76,7 @@ namespace HT_Mate
             else
                 mlARM.setQueryableMLString<TextBlock>(this.tbMain, "UISTRINGITEM005006");
 
-            r1.Children.Add(obj01);
+            gridViewer.Children.Add(materialViewer);
 
             loginBtn = new ucIES5LoginBtn();
             loginBtn.Margin = new Thickness(20, 00, 0, 0);
@@ -159,19 +159,19 @@ namespace HT_Mate
             // Process open file dialog box results
             if (result == true)
             {
-                FileInfo fname0 = new FileInfo(dlg.FileName);
+                FileInfo fileInfo = new FileInfo(dlg.FileName);
                 seletedMaterail = new ies_download_data();
-                seletedMaterail.filelen = fname0.Length;
-                seletedMaterail.name = fname0.Name;
+                seletedMaterail.filelen = fileInfo.Length;
+                seletedMaterail.name = fileInfo.Name;
                 // file_ext has no dot and is lower case, e.g. "Lesson.PPTX" gives "pptx".
                 seletedMaterail.file_ext = System.IO.Path.GetExtension(dlg.FileName).ToLower().Replace(".", "");
-                if (fname0.Extension.ToLower() == ".ppt") seletedMaterail.filetype = gfiletype.ppt;
-                if (fname0.Extension.ToLower() == ".pptx") seletedMaterail.filetype = gfiletype.pptx;
-                if (fname0.Extension.ToLower() == ".hte") seletedMaterail.filetype = gfiletype.hte;
-                if (fname0.Extension.ToLower() == ".htex") seletedMaterail.filetype = gfiletype.htex;
-                if (fname0.Extension.ToLower() == ".xls") seletedMaterail.filetype = gfiletype.xls;
+                if (fileInfo.Extension.ToLower() == ".ppt") seletedMaterail.filetype = gfiletype.ppt;
+                if (fileInfo.Extension.ToLower() == ".pptx") seletedMaterail.filetype = gfiletype.pptx;
+                if (fileInfo.Extension.ToLower() == ".hte") seletedMaterail.filetype = gfiletype.hte;
+                if (fileInfo.Extension.ToLower() == ".htex") seletedMaterail.filetype = gfiletype.htex;
+                if (fileInfo.Extension.ToLower() == ".xls") seletedMaterail.filetype = gfiletype.xls;
                 // xlsx shares the xls file type; only file_ext tells them apart.
-                if (fname0.Extension.ToLower() == ".xlsx") seletedMaterail.filetype = gfiletype.xls;
+                if (fileInfo.Extension.ToLower() == ".xlsx") seletedMaterail.filetype = gfiletype.xls;
                 // For local files the url is the full path, so a caller checking url for empty
                 // input treats this as a selection.
                 seletedMaterail.url = dlg.FileName;
