@@ -58,9 +58,7 @@ namespace HT_Mate
         private void share_material_file_link_acting1(string type, object item)
         {
             this.seletedMaterail = item as ies_download_data;
-            // Casts item again without a null check, so a payload that is not ies_download_data
-            // throws here.
-            if (!string.IsNullOrEmpty((item as ies_download_data).url))
+            if (!string.IsNullOrEmpty(this.seletedMaterail.url))
             {
                 this.Close();
             }
