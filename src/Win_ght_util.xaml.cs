@@ -30,7 +30,7 @@ namespace HT_Mate
             ies_dashboard,
             taiwanclasses,
         };
-        global_linkagent linkagent01;
+        global_linkagent linkAgent;
         /// <summary>
         /// Starts on outline, so the constructor's SetBackgroundColor call highlights the Outline
         /// entry on open.
@@ -86,18 +86,18 @@ namespace HT_Mate
         public Win_ght_util()
         {
             InitializeComponent();
-            linkagent01 = new global_linkagent();
+            linkAgent = new global_linkagent();
 
             // Both panels live in the same grid cell for the window's lifetime. SetBackgroundColor
             // picks which one is visible rather than adding or removing them.
             g_ies_share_material = new gies_share_material(
-                linkagent01,
+                linkAgent,
                 share_material_file_link_acting1,
                 null,
                 false,
                 null);
             g_ies_my_material = new gies_my_material(
-                linkagent01,
+                linkAgent,
                 my_material_file_link_acting1,
                 null,
                 false,
@@ -109,8 +109,8 @@ namespace HT_Mate
             stack_r1.Children.Add(g_ies_my_material);
 
             // Seeds the last-hovered entry with a real Border, because the hover handlers read
-            // oldpt0.Name before any hover has happened and a null here would throw.
-            oldpt0 = this.res_flipped_bd;
+            // lastHovered.Name before any hover has happened and a null here would throw.
+            lastHovered = this.res_flipped_bd;
  
             // Outline's resting color is this fixed brush, not the Transparent background set in
             // XAML. Hover and reset restore Outline to this brush.
@@ -139,16 +139,16 @@ namespace HT_Mate
         /// Handles an item picked in the shared-materials panel. Type "f" shows the item's fields
         /// in a message box; any other type is treated as a link and opened in the browser.
         /// </summary>
-        void share_material_file_link_acting1(string type0,ies_download_data og0)
+        void share_material_file_link_acting1(string type,ies_download_data item)
         {
-            if (type0 == "f")
+            if (type == "f")
             {
                 MessageBox.Show(
-                    "name: \"" + og0.name + "\"\n" +
-                    "file_ext: \"" + og0.file_ext + "\"\n" +
-                    "url: \"" + og0.url + "\"\n" +
-                    "filelen: " + og0.filelen.ToString() + "\n" +
-                    "filetype: " + og0.filetype.ToString() + "\n");
+                    "name: \"" + item.name + "\"\n" +
+                    "file_ext: \"" + item.file_ext + "\"\n" +
+                    "url: \"" + item.url + "\"\n" +
+                    "filelen: " + item.filelen.ToString() + "\n" +
+                    "filetype: " + item.filetype.ToString() + "\n");
             }
             else
             {
@@ -156,7 +156,7 @@ namespace HT_Mate
                 {
                     // The Uri constructor throws on a relative or malformed url. The catch then
                     // shows the message with the raw url, so the user sees which value failed.
-                    Uri myUri = new Uri(og0.url);
+                    Uri myUri = new Uri(item.url);
                     // AbsoluteUri passes the parsed, escaped form of the url rather than the raw
                     // string.
                     Process.Start("iexplore.exe", myUri.AbsoluteUri);
@@ -164,7 +164,7 @@ namespace HT_Mate
                 }
                 catch(Exception e)
                 {
-                    MessageBox.Show(e.Message + "\n\"" + og0.url + "\"");
+                    MessageBox.Show(e.Message + "\n\"" + item.url + "\"");
                 }
             }
         }
@@ -173,37 +173,37 @@ namespace HT_Mate
         /// Same behaviour as share_material_file_link_acting1, for items from the my-materials
         /// panel.
         /// </summary>
-        void my_material_file_link_acting1(string type0, ies_download_data og0)
+        void my_material_file_link_acting1(string type, ies_download_data item)
         {
-            if (type0 == "f")
+            if (type == "f")
             {
                 MessageBox.Show(
-                    "name: \"" + og0.name + "\"\n" +
-                    "file_ext: \"" + og0.file_ext + "\"\n" +
-                    "url: \"" + og0.url + "\"\n" +
-                    "filelen: " + og0.filelen.ToString() + "\n" +
-                    "filetype: " + og0.filetype.ToString() + "\n");
+                    "name: \"" + item.name + "\"\n" +
+                    "file_ext: \"" + item.file_ext + "\"\n" +
+                    "url: \"" + item.url + "\"\n" +
+                    "filelen: " + item.filelen.ToString() + "\n" +
+                    "filetype: " + item.filetype.ToString() + "\n");
             }
             else
             {
                 try
                 {
-                    Uri myUri = new Uri(og0.url);
+                    Uri myUri = new Uri(item.url);
                     Process.Start("iexplore.exe", myUri.AbsoluteUri);
 
                 }
                 catch (Exception e)
                 {
-                    MessageBox.Show(e.Message + "\n\"" + og0.url + "\"");
+                    MessageBox.Show(e.Message + "\n\"" + item.url + "\"");
                 }
             }
         }
 
         /// <summary>
-        /// oldpt0 is the entry most recently entered or left by the mouse. The oc_res_* fields hold
-        /// each entry's resting background.
+        /// lastHovered is the entry most recently entered or left by the mouse. The oc_res_* fields
+        /// hold each entry's resting background.
         /// </summary>
-        Border oldpt0 = null;
+        Border lastHovered = null;
         System.Windows.Media.Brush oc_res_flipped;
         System.Windows.Media.Brush oc_res_outline;
         System.Windows.Media.Brush oc_res_my_material;
@@ -219,47 +219,47 @@ namespace HT_Mate
         /// new one with color1, then repaint the selected entry with color0. Repainting last lets
         /// the selection color win when the hovered entry is also the selected one.
         /// </summary>
-        private void obj0_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        private void Entry_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Border obj0 = sender as Border;
+            Border entry = sender as Border;
 
             // Restores by name rather than by storing a brush per Border. A Border whose name has
             // no case here keeps whatever background it has.
-            switch(oldpt0.Name)
+            switch(lastHovered.Name)
             {
                 case "res_flipped_bd":
-                    oldpt0.Background = oc_res_flipped;
+                    lastHovered.Background = oc_res_flipped;
                     break;
                 case "res_outline_bd":
-                    oldpt0.Background = oc_res_outline;
+                    lastHovered.Background = oc_res_outline;
                     break;
                 case "res_my_material_bd":
-                    oldpt0.Background = oc_res_my_material;
+                    lastHovered.Background = oc_res_my_material;
                     break;
                 case "res_share_material_bd":
-                    oldpt0.Background = oc_res_share_material;
+                    lastHovered.Background = oc_res_share_material;
                     break;
                 case "res_my_testpaper_bd":
-                    oldpt0.Background = oc_res_my_testpaper;
+                    lastHovered.Background = oc_res_my_testpaper;
                     break;
                 case "res_share_testpaper_bd":
-                    oldpt0.Background = oc_res_share_testpaper;
+                    lastHovered.Background = oc_res_share_testpaper;
                     break;
                 case "res_my_cms_bd":
-                    oldpt0.Background = oc_res_my_cms;
+                    lastHovered.Background = oc_res_my_cms;
                     break;
                 case "res_share_cms_bd":
-                    oldpt0.Background = oc_res_share_cms;
+                    lastHovered.Background = oc_res_share_cms;
                     break;
                 case "res_my_disk_bd":
-                    oldpt0.Background = oc_res_my_disk;
+                    lastHovered.Background = oc_res_my_disk;
                     break;
             }
 
-            // obj0 comes from an "as" cast. These handlers are wired only to the side-menu Borders
+            // entry comes from an "as" cast. These handlers are wired only to the side-menu Borders
             // in XAML, so it is a Border there.
-            obj0.Background = color1;
-            oldpt0 = obj0;
+            entry.Background = color1;
+            lastHovered = entry;
 
             switch (g_whichone)
             {
@@ -295,47 +295,47 @@ namespace HT_Mate
         }
 
         /// <summary>
-        /// On leave, oldpt0 is normally the entry being left, so the first switch returns it to its
-        /// resting color. The selected entry is then repainted with color0 again.
+        /// On leave, lastHovered is normally the entry being left, so the first switch returns it to
+        /// its resting color. The selected entry is then repainted with color0 again.
         /// </summary>
-        private void obj0_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        private void Entry_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Border obj0 = sender as Border;
+            Border entry = sender as Border;
 
-            switch (oldpt0.Name)
+            switch (lastHovered.Name)
             {
                 case "res_flipped_bd":
-                    oldpt0.Background = oc_res_flipped;
+                    lastHovered.Background = oc_res_flipped;
                     break;
                 case "res_outline_bd":
-                    oldpt0.Background = oc_res_outline;
+                    lastHovered.Background = oc_res_outline;
                     break;
                 case "res_my_material_bd":
-                    oldpt0.Background = oc_res_my_material;
+                    lastHovered.Background = oc_res_my_material;
                     break;
                 case "res_share_material_bd":
-                    oldpt0.Background = oc_res_share_material;
+                    lastHovered.Background = oc_res_share_material;
                     break;
                 case "res_my_testpaper_bd":
-                    oldpt0.Background = oc_res_my_testpaper;
+                    lastHovered.Background = oc_res_my_testpaper;
                     break;
                 case "res_share_testpaper_bd":
-                    oldpt0.Background = oc_res_share_testpaper;
+                    lastHovered.Background = oc_res_share_testpaper;
                     break;
                 case "res_my_cms_bd":
-                    oldpt0.Background = oc_res_my_cms;
+                    lastHovered.Background = oc_res_my_cms;
                     break;
                 case "res_share_cms_bd":
-                    oldpt0.Background = oc_res_share_cms;
+                    lastHovered.Background = oc_res_share_cms;
                     break;
                 case "res_my_disk_bd":
-                    oldpt0.Background = oc_res_my_disk;
+                    lastHovered.Background = oc_res_my_disk;
                     break;
             }
 
-            // Keeps oldpt0 non-null and pointing at the entry just left, so the next enter
+            // Keeps lastHovered non-null and pointing at the entry just left, so the next enter
             // restores the right entry.
-            oldpt0 = obj0;
+            lastHovered = entry;
 
             switch (g_whichone)
             {
