@@ -640,16 +640,16 @@ namespace HT_Mate
             //IES5 的papers可能為null
             examPaperInfo ePI = null;
 
-            int kk = 0;
+            int paperPtr = 0;
             foreach (examSubjectInfo subjectInfo in currExam.subjects)
             {
                 if (sbjID == subjectInfo.id)
                 {
-                    if (currExam.papers == null || kk > currExam.papers.Count - 1) ePI = null;
-                    else ePI = currExam.papers[kk];
+                    if (currExam.papers == null || paperPtr > currExam.papers.Count - 1) ePI = null;
+                    else ePI = currExam.papers[paperPtr];
                 }
 
-                kk++;
+                paperPtr++;
             }
 
             return ePI;
@@ -1208,7 +1208,7 @@ namespace HT_Mate
                     azureClient = new AzureClient();
 
                     //這裡面用了 async, await 意味著 , 裡面要等待的 task 做好後才繼續
-                    List<string> dlTask = await azureClient.DownloadBlbFdrSemAsync(blob_uri, blob_sas, blob, localFolder, progress);
+                    List<string> downloadedFiles = await azureClient.DownloadBlbFdrSemAsync(blob_uri, blob_sas, blob, localFolder, progress);
 
                     // A cancel from the dialog ends the flow here. The busy flag is cleared so
                     // Confirm can run again.
@@ -1286,7 +1286,7 @@ namespace HT_Mate
                                 }
                                 catch (Exception ex)
                                 {
-                                    string ttt = ex.Message;
+                                    string msg = ex.Message;
                                 }
 
                             }
@@ -1345,8 +1345,8 @@ namespace HT_Mate
                     // A null download result leaves no class item, which shows the error message
                     // below. Only a result with more than one entry is counted as a download.
                     // index.json is then checked as proof of completion.
-                    if (dlTask == null) i5EvaluationInfo.classItem = null;
-                    else if(dlTask.Count > 1)
+                    if (downloadedFiles == null) i5EvaluationInfo.classItem = null;
+                    else if(downloadedFiles.Count > 1)
                     {
                         // 1 means files were returned but index.json is missing. 3 means the
                         // download completed. Anything below 3 shows the message dialog instead of
@@ -1491,16 +1491,16 @@ namespace HT_Mate
         {
             if (HiTeachMultiLang.isQueryMLMode)
             {
-                IInputElement ssObject = Mouse.DirectlyOver;
+                IInputElement overElement = Mouse.DirectlyOver;
 
                 // The exact type is compared, so subclasses of TextBlock and other elements are
                 // ignored.
-                if (ssObject.GetType() == typeof(TextBlock))
+                if (overElement.GetType() == typeof(TextBlock))
                 {
-                    TextBlock Sender = (TextBlock)Mouse.DirectlyOver;
+                    TextBlock textBlock = (TextBlock)Mouse.DirectlyOver;
 
                     PopupWindow.IsOpen = true;
-                    this.lblInfo.Content = Sender.ToolTip;
+                    this.lblInfo.Content = textBlock.ToolTip;
                     // The position is taken relative to the application's main window and offset
                     // so the popup appears near the cursor.
                     System.Windows.Point pos = Mouse.GetPosition(Application.Current.MainWindow);
