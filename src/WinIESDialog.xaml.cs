@@ -155,7 +155,7 @@ namespace HT_Mate
 
 
             AzureClient azureClient = new AzureClient();
-            List<string> PaperFilesList = await azureClient.DownloadBlbFdrSemAsync(
+            await azureClient.DownloadBlbFdrSemAsync(
                 blob_uri,
                 blob_sas,
                 blob,

@@ -1239,8 +1239,7 @@ namespace HT_Mate
 
                         newClass = Mapping.IES5Students2ClassItem(StudentInfoResult, classNameSel, classIDSel, ies5ExtraInfo, grant_typeStr);
 
-                        string strMemberPhoto = login_picture;
-                        Mapping.updateHostList(newClass, login_name, strMemberPhoto);
+                        Mapping.updateHostList(newClass, login_name, login_picture);
 
                         //要為school環境下教師加入檢查班級的classID給服務端
                         //要在 student list 種加入, school ID(or school name) subject name course name grade name
