@@ -28,7 +28,7 @@ namespace ght_utils
         /// <summary>(Re)lists the tab; a failed listing shows its message in place of the list.</summary>
         public async void init_show()
         {
-            list0.ItemsSource = null;
+            listMaterials.ItemsSource = null;
             if (!agent.isLogin())
             {
                 text_info.Text = "Not logged in";
@@ -38,7 +38,7 @@ namespace ght_utils
             try
             {
                 List<ies_download_data> items = await agent.getItemsAsync(tab, supportFileExts);
-                list0.ItemsSource = items;
+                listMaterials.ItemsSource = items;
                 text_info.Text = "";
             }
             catch (Exception ex)
@@ -47,10 +47,10 @@ namespace ght_utils
             }
         }
 
-        private void list0_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void listMaterials_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (acting1 != null && list0.SelectedItem != null)
-                acting1("f", (ies_download_data)list0.SelectedItem);
+            if (acting1 != null && listMaterials.SelectedItem != null)
+                acting1("f", (ies_download_data)listMaterials.SelectedItem);
         }
     }
 }
