@@ -394,18 +394,16 @@ namespace HT_Mate
             
             if (isFirst)
             {
-                bool isNullObsResult = false;
+                bool hasObsResult = false;
 
                 // 這影響到可否發起共同觀課
                 if (ObsResult.study_level != null)
                 {
-                    // Despite its name, isNullObsResult is true when the data is present, that is
-                    // when study_level has at least one entry.
-                    if (ObsResult.study_level.Count > 0) isNullObsResult = true;
+                    if (ObsResult.study_level.Count > 0) hasObsResult = true;
                 }
 
                 // 如果是空的，則重新嘗試獲得
-                if (!isNullObsResult)
+                if (!hasObsResult)
                 {
                     sbLog.Append(DateTime.Now.ToString("HH-mm-ss-fff") + "  HT5 IWB CallObsAPI with no data" + Environment.NewLine);
                     // A null token (not logged in) is logged as length 0.
@@ -422,12 +420,12 @@ namespace HT_Mate
                     if (canQryObsAPi)
                         CallObsAPI(HiTeachLink.ies5Infos.id_token, sokClassInfo.sn_shcool_id, HiTeachLink.ies5Infos.host_now);
 
-                    isNullObsResult = false;
+                    hasObsResult = false;
                     if (ObsResult.study_level != null)
                     {
-                        if (ObsResult.study_level.Count > 0) isNullObsResult = true;
+                        if (ObsResult.study_level.Count > 0) hasObsResult = true;
                     }
-                    if (!isNullObsResult)
+                    if (!hasObsResult)
                     {
                         canSokClass = false;
                         string msg = HT_ARM.HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005854");
@@ -1558,13 +1556,13 @@ namespace HT_Mate
 
                 showSpace(false);
 
-                bool isNullObsResult = false;
+                bool hasObsResult = false;
                 if (ObsResult.study_level != null)
                 {
-                    if (ObsResult.study_level.Count > 0) isNullObsResult = true;
+                    if (ObsResult.study_level.Count > 0) hasObsResult = true;
                 }
 
-                if (!isNullObsResult)
+                if (!hasObsResult)
                 {
                     canSokClass = false;
                     bdrConfirm.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#494c54");
