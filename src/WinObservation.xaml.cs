@@ -87,7 +87,7 @@ namespace HT_Mate
         private Guid guid = Guid.Empty;
 
         private UILock uiLocker = new UILock();
-        private TimingTools tt = new TimingTools();
+        private TimingTools stopClickTimer = new TimingTools();
 
 
         public WinObservation()
@@ -268,10 +268,10 @@ namespace HT_Mate
                 string strRFdr = Sokrates.getRFdr();
                 string strRsrcFdr = Sokrates.getRsrcFdr();
                 string rawdataFdr = Sokrates.getRrawdataFdr();
-                string ouputFdr = Sokrates.getRouputFdr();
+                string outputFdr = Sokrates.getRouputFdr();
                 if (!Directory.Exists(strRFdr)) isRFdrOk = false;
                 if (!Directory.Exists(rawdataFdr)) isRFdrOk = false;
-                if (!Directory.Exists(ouputFdr)) isRFdrOk = false;
+                if (!Directory.Exists(outputFdr)) isRFdrOk = false;
                 
                 string strRPortable = Path.Combine(strRFdr, @"Portable\App\R-Portable\bin\Rscript.exe");
                 if (!File.Exists(strRPortable)) isRFdrOk = false;
@@ -582,9 +582,9 @@ namespace HT_Mate
         /// While the class runs, the cancel and confirm row is hidden and the stop button takes its
         /// place, so a second class cannot be started from here.
         /// </summary>
-        private void showSokRunning(bool isRunnning)
+        private void showSokRunning(bool isRunning)
         {
-            if (isRunnning)
+            if (isRunning)
             {
                 GridConfirm.Visibility = Visibility.Hidden;
                 gSokRunning.Visibility = Visibility.Visible;
@@ -1011,8 +1011,8 @@ namespace HT_Mate
                 // Removing the container URI leaves the path inside it; a path starting with
                 // "/temp/" marks an upload to the temp blob. A record finished while not logged in
                 // has no container URI and is not a temp upload.
-                string s1 = string.IsNullOrEmpty(sokData.blob_uri) ? string.Empty : sokData.blobUri.Replace(sokData.blob_uri, "");
-                if (s1.StartsWith("/temp/"))
+                string pathInContainer = string.IsNullOrEmpty(sokData.blob_uri) ? string.Empty : sokData.blobUri.Replace(sokData.blob_uri, "");
+                if (pathInContainer.StartsWith("/temp/"))
                 {
                     isTempBlob = true;
                 }
@@ -1312,12 +1312,12 @@ namespace HT_Mate
                                 if (SokRecSts != null)
                                 {
                                     SokRecSts(this, new RoutedEventArgs());
-                                    int ido = 0;
+                                    int waitCount = 0;
                                     while (string.IsNullOrEmpty(Sokrates.HT5RecordStatusStr))
                                     {
                                         Thread.Sleep(300);
-                                        ido++;
-                                        if (ido > 10)
+                                        waitCount++;
+                                        if (waitCount > 10)
                                         {
                                             break;
                                         }
@@ -1370,7 +1370,7 @@ namespace HT_Mate
         {
             // Clicks less than 3 s apart are ignored, so a double click cannot send the stop event
             // twice.
-            if (tt.isElapsedOver(3000))
+            if (stopClickTimer.isElapsedOver(3000))
             {
                 if (isClassBegin)
                 {
