@@ -126,7 +126,6 @@ namespace HT_Mate
                 tbPin.Text = sokClassInfo.Pin;
                 tbCode.Text = sokClassInfo.Code;
 
-                string strSokUrl = sokClassInfo.SokratesUrl;
                 var util = new ToolLibUri(sokClassInfo.SokratesUrl);
                 if (util.URLCreateResult == true)
                 {
@@ -810,7 +809,6 @@ namespace HT_Mate
                                 // only that entry is counted for each question.
                                 while (memberAnswer.MoveNext())
                                 {
-                                    int key = memberAnswer.Current.Key;
                                     answerItem = memberAnswer.Current.Value;
                                 }
 
@@ -1429,7 +1427,6 @@ namespace HT_Mate
                 tbPin.Text = sokClassInfo.Pin;
                 tbCode.Text = sokClassInfo.Code;
 
-                string strSokUrl = sokClassInfo.SokratesUrl;
                 var util = new ToolLibUri(sokClassInfo.SokratesUrl);
                 if (util.URLCreateResult == true)
                 {
@@ -1518,7 +1515,6 @@ namespace HT_Mate
                 tbPin.Text = sokClassInfo.Pin;
                 tbCode.Text = sokClassInfo.Code;
 
-                string strSokUrl = sokClassInfo.SokratesUrl;
                 var util = new ToolLibUri(sokClassInfo.SokratesUrl);
                 if (util.URLCreateResult == true)
                 {

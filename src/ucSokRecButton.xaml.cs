@@ -1518,8 +1518,6 @@ namespace HT_Mate
                         if (RecordingJsonInfo.encoderName == "SRL" || RecordingJsonInfo.encoderName == "FFMPEG")
                             this.sokInfo.encoder = "HiEncoder";
 
-                        string jsonPath = Path.Combine(SokRecBtnInfo.SokratesFdr, "SokratesInfo.json");
-
                         if (string.IsNullOrEmpty(this.sokInfo.binding_number))
                         {
                             if (!string.IsNullOrEmpty(SokRecBtnInfo.ClassID))
