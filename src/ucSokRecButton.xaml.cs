@@ -1078,27 +1078,27 @@ namespace HT_Mate
                         // All tiles are sized from freq.png, so that file has to exist here.
                         // Example: a 400×300 freq.png gives a 2000×600 canvas, five tiles across
                         // and two rows.
-                        int cOW = impicA0.PixelWidth;
-                        int carH = impicA0.PixelHeight;
+                        int tileWidth = impicA0.PixelWidth;
+                        int tileHeight = impicA0.PixelHeight;
 
                         DrawingVisual drawingVisual = new DrawingVisual();
                         using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                         {
-                            if (impicA0 != null) drawingContext.DrawImage(impicA0, new Rect(0, 0, cOW, carH));
-                            if (impicE0 != null) drawingContext.DrawImage(impicE0, new Rect(cOW, 0, cOW, carH));
-                            if (impicF0 != null) drawingContext.DrawImage(impicF0, new Rect(cOW * 2, 0, cOW, carH));
-                            if (impicG0 != null) drawingContext.DrawImage(impicG0, new Rect(cOW * 3, 0, cOW, carH));
-                            if (impicH0 != null) drawingContext.DrawImage(impicH0, new Rect(cOW * 4, 0, cOW, carH));
+                            if (impicA0 != null) drawingContext.DrawImage(impicA0, new Rect(0, 0, tileWidth, tileHeight));
+                            if (impicE0 != null) drawingContext.DrawImage(impicE0, new Rect(tileWidth, 0, tileWidth, tileHeight));
+                            if (impicF0 != null) drawingContext.DrawImage(impicF0, new Rect(tileWidth * 2, 0, tileWidth, tileHeight));
+                            if (impicG0 != null) drawingContext.DrawImage(impicG0, new Rect(tileWidth * 3, 0, tileWidth, tileHeight));
+                            if (impicH0 != null) drawingContext.DrawImage(impicH0, new Rect(tileWidth * 4, 0, tileWidth, tileHeight));
                             // p3.png fills the first four columns of the second row, and pl.png
                             // takes the fifth.
-                            if (impicI0 != null) drawingContext.DrawImage(impicI0, new Rect(0, carH, cOW * 4, carH));
-                            if (impicJ0 != null) drawingContext.DrawImage(impicJ0, new Rect(cOW * 4, carH, cOW, carH));
+                            if (impicI0 != null) drawingContext.DrawImage(impicI0, new Rect(0, tileHeight, tileWidth * 4, tileHeight));
+                            if (impicJ0 != null) drawingContext.DrawImage(impicJ0, new Rect(tileWidth * 4, tileHeight, tileWidth, tileHeight));
                         }
 
                         // The canvas is five tiles wide and two tiles high, at 96 DPI, so tile
                         // pixels map one to one.
-                        int actualWidth = cOW * 5;
-                        int actualHeight = carH * 2;
+                        int actualWidth = tileWidth * 5;
+                        int actualHeight = tileHeight * 2;
 
                         // Pbgra32 at 96 DPI keeps the output pixel size equal to the sum of the
                         // source tiles.
@@ -1152,18 +1152,18 @@ namespace HT_Mate
                         // The text x position depends on the error code, because each language
                         // background leaves a different gap. Unknown codes keep 700. The y
                         // position is fixed at 1760.
-                        double Ellispos = 700;
+                        double textX = 700;
 
                         switch (errorCode)
                         {
                             case "E01":
-                                Ellispos = 1100;
+                                textX = 1100;
                                 break;
                             case "E02":
-                                Ellispos = 700;
+                                textX = 700;
                                 break;
                             case "E03":
-                                Ellispos = 1050;
+                                textX = 1050;
                                 break;
                         }
 
@@ -1213,7 +1213,7 @@ namespace HT_Mate
                                 drawingContext.DrawImage(
                                     source,
                                     new Rect(0, 0, pixelWidth, pixelHeight));
-                            drawingContext.DrawText(formattedText, new System.Windows.Point(Ellispos, 1760));
+                            drawingContext.DrawText(formattedText, new System.Windows.Point(textX, 1760));
                         }
 
                         RenderTargetBitmap renderTargetBitmap =
@@ -1653,16 +1653,16 @@ namespace HT_Mate
                 }
                 else
                 {
-                    BlobFolder dlTask = null;
+                    BlobFolder blobFolder = null;
                     Task task = Task.Factory.StartNew(() =>
                     {
-                        dlTask = azureClient.getBlobsSubFolder(
+                        blobFolder = azureClient.getBlobsSubFolder(
                                                 SokRecBtnInfo.blob_uri,
                                                 SokRecBtnInfo.blob_sas,
                                                 BlobSubFolder,
                                                 null
                                                 );
-                        checkComments1(dlTask);
+                        checkComments1(blobFolder);
 
                     }).ContinueWith(q =>
                     {
@@ -2023,8 +2023,8 @@ namespace HT_Mate
                     {
                         // The report opens only for a well-formed link. An empty link opens the
                         // status dialog instead.
-                        ToolLibUri ss = new ToolLibUri(this.SokRecBtnInfo.SokRecInfo.sokradeoInf.sokradeoLink);
-                        if (ss.URLCreateResult)
+                        ToolLibUri reportUri = new ToolLibUri(this.SokRecBtnInfo.SokRecInfo.sokradeoInf.sokradeoLink);
+                        if (reportUri.URLCreateResult)
                         {
 
                             CancellationTokenSource cancelTest = new CancellationTokenSource();
@@ -2069,8 +2069,8 @@ namespace HT_Mate
             // When a report link exists, every stage is listed with its state. Otherwise only
             // unfinished stages and a non-OK service status are listed, with a help line at the
             // end.
-            ToolLibUri ss = new ToolLibUri(this.SokRecBtnInfo.SokRecInfo.sokradeoInf.sokradeoLink);
-            if (ss.URLCreateResult)
+            ToolLibUri reportUri = new ToolLibUri(this.SokRecBtnInfo.SokRecInfo.sokradeoInf.sokradeoLink);
+            if (reportUri.URLCreateResult)
             {
                 if (this.SokRecBtnInfo.SokRecInfo.rRecInf.result != "success")
                     stb.Append(HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005846") + " : " + prcsStsUnfinish + Environment.NewLine);
@@ -2204,7 +2204,7 @@ namespace HT_Mate
             string fiVideoRecording = Path.Combine(HiTeachEnvironment.ARFolder, this.SokRecBtnInfo.ClassID , @"Record\.Recording.json");  //相容IES&HT的目錄結構
             string fiVideoCourseRecord = Path.Combine(HiTeachEnvironment.ARFolder, this.SokRecBtnInfo.ClassID , @"Record\CourseRecord.mp4");
             string fdrRecord = Path.Combine(HiTeachEnvironment.ARFolder, this.SokRecBtnInfo.ClassID , @"Record");
-            string prcIdLog = Path.Combine(HiTeachEnvironment.ARFolder, this.SokRecBtnInfo.ClassID , @"Record\finish.symbol");
+            string fiFinishSymbol = Path.Combine(HiTeachEnvironment.ARFolder, this.SokRecBtnInfo.ClassID , @"Record\finish.symbol");
             string fiCoverImage = Path.Combine(HiTeachEnvironment.ARFolder, this.SokRecBtnInfo.ClassID , @"Record\CoverImage.jpg");
 
             // Any failure here, including a missing or unreadable .Recording.json, is swallowed,
@@ -2217,7 +2217,7 @@ namespace HT_Mate
                 // Recovery runs only while finish.symbol is missing. Without the mp4, an iActive
                 // recording is downloaded from the encoder and other encoders are merged locally.
                 // With the mp4 present but no cover, a snapshot is taken.
-                if (!File.Exists(prcIdLog))
+                if (!File.Exists(fiFinishSymbol))
                 {
                     if (!File.Exists(fiVideoCourseRecord))
                     {
