@@ -247,17 +247,17 @@ namespace HT_Mate
         {
             // The code passed to the script follows the UI language, and any language not listed
             // falls back to the zh-TW code.
-            string l = "404";
+            string langCode = "404";
             switch (HT_ARM.HiTeachEnvironment.Lang)
             {
                 case "zh-TW":
-                    l = "404";
+                    langCode = "404";
                     break;
                 case "zh-CN":
-                    l = "804";
+                    langCode = "804";
                     break;
                 case "en-US":
-                    l = "809";
+                    langCode = "809";
                     break;
             }
 
@@ -269,7 +269,7 @@ namespace HT_Mate
             var rpath = Path.Combine(appPath, "RESTfulTest\\Portable\\App\\R-Portable\\bin\\Rscript.exe");
             // Arguments in order: language code, source folder, data type. The script is looked up
             // inside that same source folder.
-            var scriptpath = "\"" + Path.Combine(appPath, "RESTfulTest\\" + safeSrcFdr + "\\" + "teldadex5_local_score_ht.R") + "\" " + l + " " + QuoteArg(safeSrcFdr) + " " + QuoteArg(SokDataType);
+            var scriptpath = "\"" + Path.Combine(appPath, "RESTfulTest\\" + safeSrcFdr + "\\" + "teldadex5_local_score_ht.R") + "\" " + langCode + " " + QuoteArg(safeSrcFdr) + " " + QuoteArg(SokDataType);
 
             var workingDir = Path.Combine(appPath, "RESTfulTest\\Portable\\App\\R-Portable\\bin\\");
 
