@@ -1131,24 +1131,24 @@ namespace HT_Mate
             if (File.Exists(fiSokratesInfo))
             {
                 string source = File.ReadAllText(fiSokratesInfo);
-                dynamic Properties = JToken.Parse(source);
+                dynamic json = JToken.Parse(source);
 
-                foreach (var itmItem in Properties.Properties())
+                foreach (var jsonProperty in json.Properties())
                 {
-                    foreach (PropertyInfo i in sokInfo.GetType().GetProperties())
+                    foreach (PropertyInfo property in sokInfo.GetType().GetProperties())
                     {
-                        if (i.Name == itmItem.Name)
+                        if (property.Name == jsonProperty.Name)
                         {
-                            JToken x = itmItem.Value;
-                            if (x is JValue)
+                            JToken value = jsonProperty.Value;
+                            if (value is JValue)
                             {
-                                if (!string.IsNullOrEmpty(x.ToString()))
+                                if (!string.IsNullOrEmpty(value.ToString()))
                                 {
-                                    if (i.PropertyType == typeof(string)) i.SetValue(sokInfo, x.ToString());
+                                    if (property.PropertyType == typeof(string)) property.SetValue(sokInfo, value.ToString());
                                     // A value that does not parse as a number throws out of this
                                     // method.
-                                    if (i.PropertyType == typeof(int)) i.SetValue(sokInfo, Convert.ToInt32(x.ToString()));
-                                    if (i.PropertyType == typeof(long)) i.SetValue(sokInfo, Convert.ToInt64(x.ToString()));
+                                    if (property.PropertyType == typeof(int)) property.SetValue(sokInfo, Convert.ToInt32(value.ToString()));
+                                    if (property.PropertyType == typeof(long)) property.SetValue(sokInfo, Convert.ToInt64(value.ToString()));
                                 }
                             }
                             break;
