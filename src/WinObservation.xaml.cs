@@ -87,7 +87,7 @@ namespace HT_Mate
         private Guid guid = Guid.Empty;
 
         private UILock uiLocker = new UILock();
-        private TimingTools tt = new TimingTools();
+        private TimingTools stopClickTimer = new TimingTools();
 
 
         public WinObservation()
@@ -126,7 +126,6 @@ namespace HT_Mate
                 tbPin.Text = sokClassInfo.Pin;
                 tbCode.Text = sokClassInfo.Code;
 
-                string strSokUrl = sokClassInfo.SokratesUrl;
                 var util = new ToolLibUri(sokClassInfo.SokratesUrl);
                 if (util.URLCreateResult == true)
                 {
@@ -268,10 +267,10 @@ namespace HT_Mate
                 string strRFdr = Sokrates.getRFdr();
                 string strRsrcFdr = Sokrates.getRsrcFdr();
                 string rawdataFdr = Sokrates.getRrawdataFdr();
-                string ouputFdr = Sokrates.getRouputFdr();
+                string outputFdr = Sokrates.getRouputFdr();
                 if (!Directory.Exists(strRFdr)) isRFdrOk = false;
                 if (!Directory.Exists(rawdataFdr)) isRFdrOk = false;
-                if (!Directory.Exists(ouputFdr)) isRFdrOk = false;
+                if (!Directory.Exists(outputFdr)) isRFdrOk = false;
                 
                 string strRPortable = Path.Combine(strRFdr, @"Portable\App\R-Portable\bin\Rscript.exe");
                 if (!File.Exists(strRPortable)) isRFdrOk = false;
@@ -394,18 +393,16 @@ namespace HT_Mate
             
             if (isFirst)
             {
-                bool isNullObsResult = false;
+                bool hasObsResult = false;
 
                 // 這影響到可否發起共同觀課
                 if (ObsResult.study_level != null)
                 {
-                    // Despite its name, isNullObsResult is true when the data is present, that is
-                    // when study_level has at least one entry.
-                    if (ObsResult.study_level.Count > 0) isNullObsResult = true;
+                    if (ObsResult.study_level.Count > 0) hasObsResult = true;
                 }
 
                 // 如果是空的，則重新嘗試獲得
-                if (!isNullObsResult)
+                if (!hasObsResult)
                 {
                     sbLog.Append(DateTime.Now.ToString("HH-mm-ss-fff") + "  HT5 IWB CallObsAPI with no data" + Environment.NewLine);
                     // A null token (not logged in) is logged as length 0.
@@ -422,12 +419,12 @@ namespace HT_Mate
                     if (canQryObsAPi)
                         CallObsAPI(HiTeachLink.ies5Infos.id_token, sokClassInfo.sn_shcool_id, HiTeachLink.ies5Infos.host_now);
 
-                    isNullObsResult = false;
+                    hasObsResult = false;
                     if (ObsResult.study_level != null)
                     {
-                        if (ObsResult.study_level.Count > 0) isNullObsResult = true;
+                        if (ObsResult.study_level.Count > 0) hasObsResult = true;
                     }
-                    if (!isNullObsResult)
+                    if (!hasObsResult)
                     {
                         canSokClass = false;
                         string msg = HT_ARM.HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005854");
@@ -584,9 +581,9 @@ namespace HT_Mate
         /// While the class runs, the cancel and confirm row is hidden and the stop button takes its
         /// place, so a second class cannot be started from here.
         /// </summary>
-        private void showSokRunning(bool isRunnning)
+        private void showSokRunning(bool isRunning)
         {
-            if (isRunnning)
+            if (isRunning)
             {
                 GridConfirm.Visibility = Visibility.Hidden;
                 gSokRunning.Visibility = Visibility.Visible;
@@ -812,7 +809,6 @@ namespace HT_Mate
                                 // only that entry is counted for each question.
                                 while (memberAnswer.MoveNext())
                                 {
-                                    int key = memberAnswer.Current.Key;
                                     answerItem = memberAnswer.Current.Value;
                                 }
 
@@ -1013,8 +1009,8 @@ namespace HT_Mate
                 // Removing the container URI leaves the path inside it; a path starting with
                 // "/temp/" marks an upload to the temp blob. A record finished while not logged in
                 // has no container URI and is not a temp upload.
-                string s1 = string.IsNullOrEmpty(sokData.blob_uri) ? string.Empty : sokData.blobUri.Replace(sokData.blob_uri, "");
-                if (s1.StartsWith("/temp/"))
+                string pathInContainer = string.IsNullOrEmpty(sokData.blob_uri) ? string.Empty : sokData.blobUri.Replace(sokData.blob_uri, "");
+                if (pathInContainer.StartsWith("/temp/"))
                 {
                     isTempBlob = true;
                 }
@@ -1135,24 +1131,24 @@ namespace HT_Mate
             if (File.Exists(fiSokratesInfo))
             {
                 string source = File.ReadAllText(fiSokratesInfo);
-                dynamic Properties = JToken.Parse(source);
+                dynamic json = JToken.Parse(source);
 
-                foreach (var itmItem in Properties.Properties())
+                foreach (var jsonProperty in json.Properties())
                 {
-                    foreach (PropertyInfo i in sokInfo.GetType().GetProperties())
+                    foreach (PropertyInfo property in sokInfo.GetType().GetProperties())
                     {
-                        if (i.Name == itmItem.Name)
+                        if (property.Name == jsonProperty.Name)
                         {
-                            JToken x = itmItem.Value;
-                            if (x is JValue)
+                            JToken value = jsonProperty.Value;
+                            if (value is JValue)
                             {
-                                if (!string.IsNullOrEmpty(x.ToString()))
+                                if (!string.IsNullOrEmpty(value.ToString()))
                                 {
-                                    if (i.PropertyType == typeof(string)) i.SetValue(sokInfo, x.ToString());
+                                    if (property.PropertyType == typeof(string)) property.SetValue(sokInfo, value.ToString());
                                     // A value that does not parse as a number throws out of this
                                     // method.
-                                    if (i.PropertyType == typeof(int)) i.SetValue(sokInfo, Convert.ToInt32(x.ToString()));
-                                    if (i.PropertyType == typeof(long)) i.SetValue(sokInfo, Convert.ToInt64(x.ToString()));
+                                    if (property.PropertyType == typeof(int)) property.SetValue(sokInfo, Convert.ToInt32(value.ToString()));
+                                    if (property.PropertyType == typeof(long)) property.SetValue(sokInfo, Convert.ToInt64(value.ToString()));
                                 }
                             }
                             break;
@@ -1314,12 +1310,12 @@ namespace HT_Mate
                                 if (SokRecSts != null)
                                 {
                                     SokRecSts(this, new RoutedEventArgs());
-                                    int ido = 0;
+                                    int waitCount = 0;
                                     while (string.IsNullOrEmpty(Sokrates.HT5RecordStatusStr))
                                     {
                                         Thread.Sleep(300);
-                                        ido++;
-                                        if (ido > 10)
+                                        waitCount++;
+                                        if (waitCount > 10)
                                         {
                                             break;
                                         }
@@ -1372,7 +1368,7 @@ namespace HT_Mate
         {
             // Clicks less than 3 s apart are ignored, so a double click cannot send the stop event
             // twice.
-            if (tt.isElapsedOver(3000))
+            if (stopClickTimer.isElapsedOver(3000))
             {
                 if (isClassBegin)
                 {
@@ -1431,7 +1427,6 @@ namespace HT_Mate
                 tbPin.Text = sokClassInfo.Pin;
                 tbCode.Text = sokClassInfo.Code;
 
-                string strSokUrl = sokClassInfo.SokratesUrl;
                 var util = new ToolLibUri(sokClassInfo.SokratesUrl);
                 if (util.URLCreateResult == true)
                 {
@@ -1520,7 +1515,6 @@ namespace HT_Mate
                 tbPin.Text = sokClassInfo.Pin;
                 tbCode.Text = sokClassInfo.Code;
 
-                string strSokUrl = sokClassInfo.SokratesUrl;
                 var util = new ToolLibUri(sokClassInfo.SokratesUrl);
                 if (util.URLCreateResult == true)
                 {
@@ -1558,13 +1552,13 @@ namespace HT_Mate
 
                 showSpace(false);
 
-                bool isNullObsResult = false;
+                bool hasObsResult = false;
                 if (ObsResult.study_level != null)
                 {
-                    if (ObsResult.study_level.Count > 0) isNullObsResult = true;
+                    if (ObsResult.study_level.Count > 0) hasObsResult = true;
                 }
 
-                if (!isNullObsResult)
+                if (!hasObsResult)
                 {
                     canSokClass = false;
                     bdrConfirm.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#494c54");
