@@ -306,7 +306,7 @@ namespace HT_Mate
         {
             // The score list is read by position, and the position is taken from ci.MembersList
             // order. The list is expected to line up one-to-one with that order.
-            List<double> numbers = TeacherAssistant.H5AI.GetInteractScoreList();
+            List<double> interactScores = TeacherAssistant.H5AI.GetInteractScoreList();
 
             ucMbrBtnsCurrList = new List<ucCAMbrInfoButton>();
             // Each wrap cell is the button size plus spacing: 16 + 158 = 174 wide and 12 + 74 = 86
@@ -319,7 +319,7 @@ namespace HT_Mate
 
             if (groupID == 0)
             {
-                int opNum = 0;
+                int mbrIndex = 0;
                 foreach (MemberInfo grp_mbr in ci.MembersList)
                 {
 
@@ -328,7 +328,7 @@ namespace HT_Mate
                     {
                         extMi = new extMemberInfo()
                         {
-                            InteractScore = numbers[opNum],
+                            InteractScore = interactScores[mbrIndex],
                             mbemberInfo = grp_mbr
                         };
                     }
@@ -338,12 +338,12 @@ namespace HT_Mate
                     }
 
                     sortedList.Add(extMi);
-                    opNum++;
+                    mbrIndex++;
                 }
             }
             else
             {
-                int opNum = 0;
+                int mbrIndex = 0;
                 foreach (MemberInfo grp_mbr in ci.MembersList)
                 {
                     if (groupID == grp_mbr.GroupIndex)
@@ -353,7 +353,7 @@ namespace HT_Mate
                         {
                             extMi = new extMemberInfo()
                             {
-                                InteractScore = numbers[opNum],
+                                InteractScore = interactScores[mbrIndex],
                                 mbemberInfo = grp_mbr
                             };
                         }
@@ -364,10 +364,10 @@ namespace HT_Mate
 
                         sortedList.Add(extMi);
                     }
-                    // opNum advances for every class member, including those outside the chosen
+                    // mbrIndex advances for every class member, including those outside the chosen
                     // group. This keeps the score index matched to the member's position in the
                     // whole class.
-                    opNum++;
+                    mbrIndex++;
                 }
             }
 
@@ -518,8 +518,8 @@ namespace HT_Mate
             var presentationSource = PresentationSource.FromVisual(targetVisual);
             var matrix11 = presentationSource.CompositionTarget.TransformToDevice.M11;
             double dpiX = matrix11 * 96;
-            var matrix21 = presentationSource.CompositionTarget.TransformToDevice.M22;
-            double dpiY = matrix21 * 96;
+            var matrix22 = presentationSource.CompositionTarget.TransformToDevice.M22;
+            double dpiY = matrix22 * 96;
 
             using (var stream = this.GrabSnapshotStream(targetVisual, dpiX, dpiY))
             {
