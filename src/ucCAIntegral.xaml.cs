@@ -499,7 +499,7 @@ namespace HT_Mate
             var dpiX = matrix.M11 * 96;
             var dpiY = matrix.M22 * 96;
 
-            var stream = GrabSnapshotStream((Visual)targetVisual, dpiX, dpiY);
+            var stream = GrabSnapshotStream(targetVisual, dpiX, dpiY);
             using (stream)
             {
                 stream.Position = 0;
