@@ -584,8 +584,8 @@ namespace HT_Mate
             if (saveDlg.ShowDialog() == true)
             {
                 // export
-                HT5ActivitySummary ret = new HT5ActivitySummary();
-                ret.export2Excel(saveDlg.FileName, asm, null, null);
+                HT5ActivitySummary summary = new HT5ActivitySummary();
+                summary.export2Excel(saveDlg.FileName, asm, null, null);
             }
         }
 
