@@ -137,8 +137,8 @@ namespace HT_Mate
 
             // On screens 1100 DIPs wide or less, group buttons and row spacing shrink so a row of
             // seven still fits.
-            double lut = SystemParameters.PrimaryScreenWidth;
-            if (lut <= 1100)
+            double screenWidth = SystemParameters.PrimaryScreenWidth;
+            if (screenWidth <= 1100)
             {
                 groupBtnWidth = 142;
                 groupBtnHeight = 48;
@@ -177,14 +177,14 @@ namespace HT_Mate
 
             if(inString.StartsWith("grOUP:"))
             {
-                string temp = inString.Replace("grOUP:", "");
+                string groupID = inString.Replace("grOUP:", "");
                 // The notice may come from another thread, so the group list is read on the UI
                 // thread, where showGrps fills it.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
                 {
                     foreach (ucCAGrpInfoButton  btn in ucGroupInfoButtonList)
                     {                    
-                        if (btn.getGroupInfo().GroupID == temp)
+                        if (btn.getGroupInfo().GroupID == groupID)
                         {
                             btn.setIsBinded(true);                        
                         }
@@ -301,15 +301,15 @@ namespace HT_Mate
             double thisLeft = 0;
             double thisTop = 0;
             int Count = ci.GroupsList.Count;
-            int nn = 0;
+            int col = 0;
 
             // The loop runs Count + 1 times. The first pass builds the "All" button, so later
             // passes read GroupsList[i - 1].
             for (int i = 0; i <= Count; ++i)
             {
                 // The position comes from the place in the current row. With the default width,
-                // the fourth button (nn 3) sits at 453.
-                thisLeft = (0 + groupBtnWidth) * (nn);
+                // the fourth button (col 3) sits at 453.
+                thisLeft = (0 + groupBtnWidth) * (col);
                 if (i==0)
                 {
                     string groupName = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM001304");
@@ -344,20 +344,20 @@ namespace HT_Mate
                     ucGroupInfoButtonList.Add(btn);
                 }
 
-                ++nn;
+                ++col;
                 // Seven buttons per row. After the seventh, the next button starts a new row one
                 // button height lower.
-                if (nn >= 7)
+                if (col >= 7)
                 {
                     ++rowCnt;
-                    nn = 0;
+                    col = 0;
                     thisTop = 0 + (groupBtnHeight) * (rowCnt - 1);
                 }
             }
             // If the last row is partly filled, rowCnt is counted up once more and the member area
             // goes below it. With rowCnt 3, a height of 52 and topVar 12, topMbr is 2 + 64 * 2 =
             // 130. If the last row is full, topMbr is that row's top plus topVar.
-            if (nn > 0)
+            if (col > 0)
             {
               
                 ++rowCnt;
@@ -432,9 +432,9 @@ namespace HT_Mate
 
             int Count = memberInfoList.Count;
             panelMember.Children.Clear();
-            for (int nn = 0; nn < Count; nn++)
+            for (int i = 0; i < Count; i++)
             {
-                ucCAMbrInfoButton btn = new ucCAMbrInfoButton(memberInfoList[nn], new RoutedEventHandler(btnMbr_Click), false);
+                ucCAMbrInfoButton btn = new ucCAMbrInfoButton(memberInfoList[i], new RoutedEventHandler(btnMbr_Click), false);
 
                 panelMember.Children.Add(btn);
 
