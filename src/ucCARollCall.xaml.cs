@@ -268,7 +268,6 @@ namespace HT_Mate
         #region "群組按鍵處理"   -------------------------------------
         private void Group_Click(GroupInfo groupInfo)
         {
-            List<string> temp = new List<string>();
             foreach (ucCAGrpInfoButton btn in ucGroupInfoButtonList)
             {
                 if (groupInfo.GroupID == btn.getGroupInfo().GroupID)
@@ -384,7 +383,6 @@ namespace HT_Mate
             
             if (groupID == 0)
             {
-                int nn = 0;
                 foreach (MemberInfo mi in ci.MembersList)
                 {
                     extMemberInfo exmi = null;
@@ -400,14 +398,11 @@ namespace HT_Mate
                         MessageBox.Show(ex.Message);
                     }
                     memberInfoList.Add(exmi);
-                    nn++;
                 }
                 
             }
             else
             {
-                int nn = 0;
-
                 foreach (MemberInfo mi in ci.MembersList)
                 {
                     if (groupID == mi.GroupIndex)
@@ -426,7 +421,6 @@ namespace HT_Mate
                         }
                         memberInfoList.Add(exmi);
                     }
-                    nn++;
                 }               
             }
 
@@ -439,8 +433,7 @@ namespace HT_Mate
                 panelMember.Children.Add(btn);
 
 
-                bool isMemType = false;
-                btn.showMemberType(isMemType);
+                btn.showMemberType(false);
                 ucMbrBtnsCurrList.Add(btn);
             }
         }
@@ -692,9 +685,8 @@ namespace HT_Mate
             StringBuilder vizi = new StringBuilder("");
             // Only the join URL and a line break are copied. The PIN is not included.
             vizi.Append(TeacherAssistant.QrUrl  + System.Environment.NewLine);
-            string att = "", copyText = "";
-            att = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005805");
-            copyText = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005808");
+            string att = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005805");
+            string copyText = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005808");
 
             System.Windows.Clipboard.SetDataObject(vizi.ToString());
             // The confirmation closes by itself after 2688 ms.
