@@ -232,12 +232,12 @@ namespace HT_Mate
             double left = 0;
             double top = 0;
             int ttl = ci.GroupsList.Count;
-            int rr = 0;
+            int col = 0;
             // The loop runs ttl + 1 times. Index 0 is the made-up "ungrouped" button, and index i
             // maps to GroupsList[i - 1].
             for (int i = 0; i <= ttl; i++)
             {
-                left = groupBtnWidth * rr;
+                left = groupBtnWidth * col;
                 if (i == 0)
                 {
                     string unGroup = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM001304");
@@ -270,16 +270,16 @@ namespace HT_Mate
                     gridMain.Children.Add(uc);
                     ucGroupInfoButtonList.Add(uc);
                 }
-                rr++;
+                col++;
                 // Seven group buttons fit on one row, after which layout wraps to the next row.
-                if (rr >= 7)
+                if (col >= 7)
                 {
                     rowCnt++;
-                    rr = 0;
+                    col = 0;
                     top = 0 + groupBtnHeight * (rowCnt - 1);
                 }
             }
-            if (rr > 0)
+            if (col > 0)
             {
                 rowCnt++;
                 // A row that is only partly filled still counts. rowCnt starts at 1, so with 10
@@ -300,21 +300,21 @@ namespace HT_Mate
             // The member area starts to the right of the QR code (360) or near the left edge (12),
             // and below the group rows.
             scrolviewrMbr.Margin = new Thickness(mbrAreaLeft, topMbr, 0, 0);
-            DisposableList<MemberInfo> l = null;
+            DisposableList<MemberInfo> members = null;
             if (groupID == 0)
             {
-                l = ci.MembersList;
+                members = ci.MembersList;
             }
             else
             {
                 // GroupIndex is the 1-based position in GroupsList.
-                l = ci.GroupsList[groupID - 1].MemberList;
+                members = ci.GroupsList[groupID - 1].MemberList;
             }
-            int count = l.Count;
+            int count = members.Count;
             panelMember.Children.Clear();
             for (int i = 0; i < count; i++)
             {
-                ucMemberInfoButton uc = new ucMemberInfoButton(l[i], this.btnMbr_Click);
+                ucMemberInfoButton uc = new ucMemberInfoButton(members[i], this.btnMbr_Click);
                 panelMember.Children.Add(uc);
                 ucMbrBtnsCurrList.Add(uc);
             }
@@ -487,13 +487,13 @@ namespace HT_Mate
                 Directory.CreateDirectory(targetDirectory);
             }
 
-            var o = PresentationSource.FromVisual(targetVisual);
-            var m = o.CompositionTarget.TransformToDevice;
+            var source = PresentationSource.FromVisual(targetVisual);
+            var matrix = source.CompositionTarget.TransformToDevice;
 
-            var m11 = m.M11 * 96;
-            var m22 = m.M22 * 96;
+            var dpiX = matrix.M11 * 96;
+            var dpiY = matrix.M22 * 96;
 
-            using (var snapshotStream = GrabSnapshotStream(targetVisual, m11,m22))
+            using (var snapshotStream = GrabSnapshotStream(targetVisual, dpiX,dpiY))
             {
                 snapshotStream.Position = 0;
                 // Create truncates, so an older, longer file with this name leaves no bytes after
