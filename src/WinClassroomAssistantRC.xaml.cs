@@ -203,7 +203,6 @@ namespace HT_Mate
                 foreach (ucMemberInfoButton uc in ucMbrBtnSelList) uc.isSelect = false;
                 // A new list is used instead of Clear, so any other reference to the old list
                 // still sees the old members.
-                ucMbrBtnSelList = null;
                 ucMbrBtnSelList = new List<ucMemberInfoButton>();
             }
 
@@ -216,7 +215,6 @@ namespace HT_Mate
                 {
                     win.Close();
                 }
-                _dragdropWinList = null;
                 _dragdropWinList = new List<System.Windows.Window>();
             }
         }
