@@ -639,7 +639,7 @@ namespace HT_Mate
                                                                 // Entries are stored under one folder per collection
                                                                 // job, named by the student key plus the original
                                                                 // extension.
-                                                                var res = archive.CreateEntryFromFile(filename, cn.CollateJobName + "/" + keyName + myDlgFInfo.Extension);
+                                                                archive.CreateEntryFromFile(filename, cn.CollateJobName + "/" + keyName + myDlgFInfo.Extension);
                                                             }
                                                             catch (Exception ex1)
                                                             {
