@@ -144,10 +144,10 @@ namespace HT_Mate
                 string filePath = Path.Combine(tempPicDir, m.SeatID.ToString() + ".png");
                 if (File.Exists(filePath))
                 {
-                    stdPicInfo Stdmi = new stdPicInfo();
-                    Stdmi.SeatID = m.SeatID.ToString();
-                    Stdmi.bi = new BitmapImage(new Uri(filePath));
-                    stdPicInfoList.Add(Stdmi);
+                    stdPicInfo stdPic = new stdPicInfo();
+                    stdPic.SeatID = m.SeatID.ToString();
+                    stdPic.bi = new BitmapImage(new Uri(filePath));
+                    stdPicInfoList.Add(stdPic);
                 }
             }
         }
@@ -157,10 +157,10 @@ namespace HT_Mate
         /// </summary>
         public static void addIESStdPicInfo(string SeatID, string localPicPath)
         {
-            stdPicInfo Stdmi = new stdPicInfo();
-            Stdmi.SeatID = SeatID.ToString();
-            Stdmi.LocalPicPath = localPicPath;
-            stdPicInfoList.Add(Stdmi);
+            stdPicInfo stdPic = new stdPicInfo();
+            stdPic.SeatID = SeatID.ToString();
+            stdPic.LocalPicPath = localPicPath;
+            stdPicInfoList.Add(stdPic);
         }
 
         public static List<stdPicInfo> getStudentImgSrcList()
@@ -456,9 +456,9 @@ namespace HT_Mate
             QrUrl = qrUrl;
             vizitorML = VizitorML;
             // vizitUrl is set only when the URL parses; otherwise it keeps its last value.
-            ToolLibUri Result = new ToolLibUri(qrUrl);
-            if (Result.URLCreateResult)
-                vizitUrl = Result.getIP();
+            ToolLibUri uri = new ToolLibUri(qrUrl);
+            if (uri.URLCreateResult)
+                vizitUrl = uri.getIP();
             if (AfterClassStart != null)
             {
                 IES5BtnEventArgs args = new IES5BtnEventArgs("ClassStarted");
@@ -476,9 +476,9 @@ namespace HT_Mate
             // Unlike ClassStarted, the raw URL is used as a fallback when it cannot be parsed.
             vizitUrl = qrUrl;
             vizitorML = VizitorML;
-            ToolLibUri Result = new ToolLibUri(qrUrl);
-            if (Result.URLCreateResult)
-                vizitUrl = Result.getIP();
+            ToolLibUri uri = new ToolLibUri(qrUrl);
+            if (uri.URLCreateResult)
+                vizitUrl = uri.getIP();
         }
 
         public static ImageSource getQrCodeImgSource()
