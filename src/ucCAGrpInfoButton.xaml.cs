@@ -42,8 +42,7 @@ namespace HT_Mate
             {
                 tbGroupName.Foreground = Brushes.Black;
 
-                SolidColorBrush selectedBrush = new SolidColorBrush();
-                selectedBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#00AEFF");
+                SolidColorBrush selectedBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#00AEFF");
                 bdrIes5Btn.Background = selectedBrush;
 
                 // GroupID "0" keeps its ID text in the unselected colour; the same "0" check is
@@ -59,8 +58,7 @@ namespace HT_Mate
                 bdrIes5Btn.Background = (Brush)Resources["BackGroundMain"];
                 tbGroupName.Foreground = (Brush)Resources["ForeGroundMain"];
 
-                SolidColorBrush groupIdBrush = new SolidColorBrush();
-                groupIdBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#21ACFC");
+                SolidColorBrush groupIdBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#21ACFC");
                 tbGroupID.Foreground = groupIdBrush;
             }
         }

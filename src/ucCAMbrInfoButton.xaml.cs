@@ -132,7 +132,7 @@ namespace HT_Mate
 
         private void setSelect(bool b)
         {
-            SolidColorBrush sb = new SolidColorBrush();
+            SolidColorBrush sb;
 
             if (b)
             {
@@ -318,7 +318,6 @@ namespace HT_Mate
 
             ImageBrush ib = new ImageBrush();
             ib.ImageSource = TeacherAssistant.getStudentImgSrc(this.SeatID.ToString());
-            String psn = this.mbrInfo.MemberPhoto;
             if (ib.ImageSource == null)
             {
                 if (mbrInfo.BindMemberState == EBindMemberStateType.Exist)
