@@ -79,10 +79,10 @@ namespace HT_Mate
             // A photo from TeacherAssistant for this seat wins over MemberPhoto. When one is
             // found, the frame turns grey.
             ib.ImageSource = TeacherAssistant.getStudentImgSrc(this.SeatID.ToString());
-            String psn = this.mbrInfo.MemberPhoto;
+            String photoPath = this.mbrInfo.MemberPhoto;
             if (ib.ImageSource == null)
             {
-                if (String.IsNullOrEmpty(psn))
+                if (String.IsNullOrEmpty(photoPath))
                 {
                     // Here the placeholder follows the flag passed in. Loaded picks it from
                     // BindMemberState and ignores MemberPhoto.
@@ -94,7 +94,7 @@ namespace HT_Mate
                 else
                 {
                     // MemberPhoto must be an absolute URI here, or the Uri constructor throws.
-                    ib.ImageSource = new BitmapImage(new Uri(psn));
+                    ib.ImageSource = new BitmapImage(new Uri(photoPath));
                 }
             }
             else
