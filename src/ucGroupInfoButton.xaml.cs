@@ -127,9 +127,9 @@ namespace HT_Mate
 
         private void Border_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            GroupClickEventArgs ie5Args = new GroupClickEventArgs(groupInfo);
+            GroupClickEventArgs args = new GroupClickEventArgs(groupInfo);
             _isDrop = false;
-            if (Click != null) Click.Invoke(sender, ie5Args);
+            if (Click != null) Click.Invoke(sender, args);
         }
 
         private void Grid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -153,13 +153,13 @@ namespace HT_Mate
         /// </summary>
         private void Grid_Drop(object sender, DragEventArgs e)
         {
-            GroupClickEventArgs ie5Args = new GroupClickEventArgs(groupInfo);
+            GroupClickEventArgs args = new GroupClickEventArgs(groupInfo);
             if (groupInfo.GroupID == "0")
                 _isDrop = false;
             else
             {
                 _isDrop = true;
-                if (Click != null) Click.Invoke(sender, ie5Args);
+                if (Click != null) Click.Invoke(sender, args);
             }
             // Restores the XAML border colour that Grid_DragEnter replaced.
             bdrIes5Btn.BorderBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#3A3E47");
