@@ -1,7 +1,7 @@
 namespace HT_Bridge
 {
     /// <summary>
-    /// Stand-in: the classroom bridge is not rebuilt here. This keeps only the allow-visitor flag, in
+    /// Stand-in: the classroom bridge is not in this library. This keeps only the allow-visitor flag, in
     /// memory, so ucCARollCall's visitor check box shows what was last set.
     /// </summary>
     public static class Bridge_Controller
