@@ -499,7 +499,7 @@ namespace HT_Mate
             var dpiX = matrix.M11 * 96;
             var dpiY = matrix.M22 * 96;
 
-            var stream = GrabSnapshotStream((Visual)targetVisual, dpiX, dpiY);
+            var stream = GrabSnapshotStream(targetVisual, dpiX, dpiY);
             using (stream)
             {
                 stream.Position = 0;
@@ -584,8 +584,8 @@ namespace HT_Mate
             if (saveDlg.ShowDialog() == true)
             {
                 // export
-                HT5ActivitySummary ret = new HT5ActivitySummary();
-                ret.export2Excel(saveDlg.FileName, asm, null, null);
+                HT5ActivitySummary summary = new HT5ActivitySummary();
+                summary.export2Excel(saveDlg.FileName, asm, null, null);
             }
         }
 

@@ -137,8 +137,8 @@ namespace HT_Mate
 
             // On screens 1100 DIPs wide or less, group buttons and row spacing shrink so a row of
             // seven still fits.
-            double lut = SystemParameters.PrimaryScreenWidth;
-            if (lut <= 1100)
+            double screenWidth = SystemParameters.PrimaryScreenWidth;
+            if (screenWidth <= 1100)
             {
                 groupBtnWidth = 142;
                 groupBtnHeight = 48;
@@ -177,14 +177,14 @@ namespace HT_Mate
 
             if(inString.StartsWith("grOUP:"))
             {
-                string temp = inString.Replace("grOUP:", "");
+                string groupID = inString.Replace("grOUP:", "");
                 // The notice may come from another thread, so the group list is read on the UI
                 // thread, where showGrps fills it.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() =>
                 {
                     foreach (ucCAGrpInfoButton  btn in ucGroupInfoButtonList)
                     {                    
-                        if (btn.getGroupInfo().GroupID == temp)
+                        if (btn.getGroupInfo().GroupID == groupID)
                         {
                             btn.setIsBinded(true);                        
                         }
@@ -268,7 +268,6 @@ namespace HT_Mate
         #region "群組按鍵處理"   -------------------------------------
         private void Group_Click(GroupInfo groupInfo)
         {
-            List<string> temp = new List<string>();
             foreach (ucCAGrpInfoButton btn in ucGroupInfoButtonList)
             {
                 if (groupInfo.GroupID == btn.getGroupInfo().GroupID)
@@ -301,15 +300,15 @@ namespace HT_Mate
             double thisLeft = 0;
             double thisTop = 0;
             int Count = ci.GroupsList.Count;
-            int nn = 0;
+            int col = 0;
 
             // The loop runs Count + 1 times. The first pass builds the "All" button, so later
             // passes read GroupsList[i - 1].
             for (int i = 0; i <= Count; ++i)
             {
                 // The position comes from the place in the current row. With the default width,
-                // the fourth button (nn 3) sits at 453.
-                thisLeft = (0 + groupBtnWidth) * (nn);
+                // the fourth button (col 3) sits at 453.
+                thisLeft = (0 + groupBtnWidth) * (col);
                 if (i==0)
                 {
                     string groupName = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM001304");
@@ -344,20 +343,20 @@ namespace HT_Mate
                     ucGroupInfoButtonList.Add(btn);
                 }
 
-                ++nn;
+                ++col;
                 // Seven buttons per row. After the seventh, the next button starts a new row one
                 // button height lower.
-                if (nn >= 7)
+                if (col >= 7)
                 {
                     ++rowCnt;
-                    nn = 0;
+                    col = 0;
                     thisTop = 0 + (groupBtnHeight) * (rowCnt - 1);
                 }
             }
             // If the last row is partly filled, rowCnt is counted up once more and the member area
             // goes below it. With rowCnt 3, a height of 52 and topVar 12, topMbr is 2 + 64 * 2 =
             // 130. If the last row is full, topMbr is that row's top plus topVar.
-            if (nn > 0)
+            if (col > 0)
             {
               
                 ++rowCnt;
@@ -384,7 +383,6 @@ namespace HT_Mate
             
             if (groupID == 0)
             {
-                int nn = 0;
                 foreach (MemberInfo mi in ci.MembersList)
                 {
                     extMemberInfo exmi = null;
@@ -400,14 +398,11 @@ namespace HT_Mate
                         MessageBox.Show(ex.Message);
                     }
                     memberInfoList.Add(exmi);
-                    nn++;
                 }
                 
             }
             else
             {
-                int nn = 0;
-
                 foreach (MemberInfo mi in ci.MembersList)
                 {
                     if (groupID == mi.GroupIndex)
@@ -426,21 +421,19 @@ namespace HT_Mate
                         }
                         memberInfoList.Add(exmi);
                     }
-                    nn++;
                 }               
             }
 
             int Count = memberInfoList.Count;
             panelMember.Children.Clear();
-            for (int nn = 0; nn < Count; nn++)
+            for (int i = 0; i < Count; i++)
             {
-                ucCAMbrInfoButton btn = new ucCAMbrInfoButton(memberInfoList[nn], new RoutedEventHandler(btnMbr_Click), false);
+                ucCAMbrInfoButton btn = new ucCAMbrInfoButton(memberInfoList[i], new RoutedEventHandler(btnMbr_Click), false);
 
                 panelMember.Children.Add(btn);
 
 
-                bool isMemType = false;
-                btn.showMemberType(isMemType);
+                btn.showMemberType(false);
                 ucMbrBtnsCurrList.Add(btn);
             }
         }
@@ -692,9 +685,8 @@ namespace HT_Mate
             StringBuilder vizi = new StringBuilder("");
             // Only the join URL and a line break are copied. The PIN is not included.
             vizi.Append(TeacherAssistant.QrUrl  + System.Environment.NewLine);
-            string att = "", copyText = "";
-            att = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005805");
-            copyText = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005808");
+            string att = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005805");
+            string copyText = HiTeachMultiLang.mlARM.GetUIString("UISTRINGITEM005808");
 
             System.Windows.Clipboard.SetDataObject(vizi.ToString());
             // The confirmation closes by itself after 2688 ms.
