@@ -27,16 +27,16 @@ namespace HT_Mate
             }
             else
             {
-                User32.COPYDATASTRUCT cd4R2;
-                string strRepor = "show";
-                byte[] sarrReport = System.Text.Encoding.Default.GetBytes(strRepor);
-                int len = sarrReport.Length;
-                cd4R2.dwData = (IntPtr)100;
-                cd4R2.lpData = strRepor;
+                User32.COPYDATASTRUCT cd4DSM;
+                string message = "show";
+                byte[] messageBytes = System.Text.Encoding.Default.GetBytes(message);
+                int len = messageBytes.Length;
+                cd4DSM.dwData = (IntPtr)100;
+                cd4DSM.lpData = message;
                 // The extra byte in cbData covers the string terminator on top of the encoded
                 // length.
-                cd4R2.cbData = len + 1;
-                User32.SendMessage(hd, (int)User32.WM.COPYDATA, 0, ref cd4R2);
+                cd4DSM.cbData = len + 1;
+                User32.SendMessage(hd, (int)User32.WM.COPYDATA, 0, ref cd4DSM);
                 User32.SetForegroundWindow(hd);
             }
         }
