@@ -27,11 +27,11 @@ namespace HT_Mate
             else
             {
                 User32.COPYDATASTRUCT cd4R2;
-                string strReport = "startRosterReport";
-                byte[] sarrReport = System.Text.Encoding.Default.GetBytes(strReport);
-                int len = sarrReport.Length;
+                string message = "startRosterReport";
+                byte[] messageBytes = System.Text.Encoding.Default.GetBytes(message);
+                int len = messageBytes.Length;
                 cd4R2.dwData = (IntPtr)100;
-                cd4R2.lpData = strReport;
+                cd4R2.lpData = message;
                 // The length counts bytes in the default encoding plus one for the terminator.
                 cd4R2.cbData = len + 1;
                 User32.SendMessage(hd, (int)User32.WM.COPYDATA, 0, ref cd4R2);
