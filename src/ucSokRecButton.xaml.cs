@@ -1051,48 +1051,48 @@ namespace HT_Mate
                 {
                     if (isSuccess)
                     {
-                        string p1 = Path.Combine(this.rOutputFdr, "freq.png");
-                        string p2 = Path.Combine(this.rOutputFdr, "time.png");
-                        string p3 = Path.Combine(this.rOutputFdr, "p4.png");
-                        string p4 = Path.Combine(this.rOutputFdr, "p5.png");
-                        string p5 = Path.Combine(this.rOutputFdr, "p6.png");
-                        string p6 = Path.Combine(this.rOutputFdr, "p3.png");
-                        string p7 = Path.Combine(this.rOutputFdr, "pl.png");
+                        string fiFreq = Path.Combine(this.rOutputFdr, "freq.png");
+                        string fiTime = Path.Combine(this.rOutputFdr, "time.png");
+                        string fiP4 = Path.Combine(this.rOutputFdr, "p4.png");
+                        string fiP5 = Path.Combine(this.rOutputFdr, "p5.png");
+                        string fiP6 = Path.Combine(this.rOutputFdr, "p6.png");
+                        string fiP3 = Path.Combine(this.rOutputFdr, "p3.png");
+                        string fiPl = Path.Combine(this.rOutputFdr, "pl.png");
 
-                        BitmapFrame impicA0 = null;
-                        BitmapFrame impicE0 = null;
-                        BitmapFrame impicF0 = null;
-                        BitmapFrame impicG0 = null;
-                        BitmapFrame impicH0 = null;
-                        BitmapFrame impicI0 = null;
-                        BitmapFrame impicJ0 = null;
+                        BitmapFrame imgFreq = null;
+                        BitmapFrame imgTime = null;
+                        BitmapFrame imgP4 = null;
+                        BitmapFrame imgP5 = null;
+                        BitmapFrame imgP6 = null;
+                        BitmapFrame imgP3 = null;
+                        BitmapFrame imgPl = null;
 
-                        if (File.Exists(p1)) impicA0 = BitmapDecoder.Create(new Uri(p1), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                        if (File.Exists(p2)) impicE0 = BitmapDecoder.Create(new Uri(p2), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                        if (File.Exists(p3)) impicF0 = BitmapDecoder.Create(new Uri(p3), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                        if (File.Exists(p4)) impicG0 = BitmapDecoder.Create(new Uri(p4), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                        if (File.Exists(p5)) impicH0 = BitmapDecoder.Create(new Uri(p5), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                        if (File.Exists(p6)) impicI0 = BitmapDecoder.Create(new Uri(p6), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                        if (File.Exists(p7)) impicJ0 = BitmapDecoder.Create(new Uri(p7), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiFreq)) imgFreq = BitmapDecoder.Create(new Uri(fiFreq), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiTime)) imgTime = BitmapDecoder.Create(new Uri(fiTime), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiP4)) imgP4 = BitmapDecoder.Create(new Uri(fiP4), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiP5)) imgP5 = BitmapDecoder.Create(new Uri(fiP5), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiP6)) imgP6 = BitmapDecoder.Create(new Uri(fiP6), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiP3)) imgP3 = BitmapDecoder.Create(new Uri(fiP3), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+                        if (File.Exists(fiPl)) imgPl = BitmapDecoder.Create(new Uri(fiPl), BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
 
                         // All tiles are sized from freq.png, so that file has to exist here.
                         // Example: a 400×300 freq.png gives a 2000×600 canvas, five tiles across
                         // and two rows.
-                        int tileWidth = impicA0.PixelWidth;
-                        int tileHeight = impicA0.PixelHeight;
+                        int tileWidth = imgFreq.PixelWidth;
+                        int tileHeight = imgFreq.PixelHeight;
 
                         DrawingVisual drawingVisual = new DrawingVisual();
                         using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                         {
-                            if (impicA0 != null) drawingContext.DrawImage(impicA0, new Rect(0, 0, tileWidth, tileHeight));
-                            if (impicE0 != null) drawingContext.DrawImage(impicE0, new Rect(tileWidth, 0, tileWidth, tileHeight));
-                            if (impicF0 != null) drawingContext.DrawImage(impicF0, new Rect(tileWidth * 2, 0, tileWidth, tileHeight));
-                            if (impicG0 != null) drawingContext.DrawImage(impicG0, new Rect(tileWidth * 3, 0, tileWidth, tileHeight));
-                            if (impicH0 != null) drawingContext.DrawImage(impicH0, new Rect(tileWidth * 4, 0, tileWidth, tileHeight));
+                            if (imgFreq != null) drawingContext.DrawImage(imgFreq, new Rect(0, 0, tileWidth, tileHeight));
+                            if (imgTime != null) drawingContext.DrawImage(imgTime, new Rect(tileWidth, 0, tileWidth, tileHeight));
+                            if (imgP4 != null) drawingContext.DrawImage(imgP4, new Rect(tileWidth * 2, 0, tileWidth, tileHeight));
+                            if (imgP5 != null) drawingContext.DrawImage(imgP5, new Rect(tileWidth * 3, 0, tileWidth, tileHeight));
+                            if (imgP6 != null) drawingContext.DrawImage(imgP6, new Rect(tileWidth * 4, 0, tileWidth, tileHeight));
                             // p3.png fills the first four columns of the second row, and pl.png
                             // takes the fifth.
-                            if (impicI0 != null) drawingContext.DrawImage(impicI0, new Rect(0, tileHeight, tileWidth * 4, tileHeight));
-                            if (impicJ0 != null) drawingContext.DrawImage(impicJ0, new Rect(tileWidth * 4, tileHeight, tileWidth, tileHeight));
+                            if (imgP3 != null) drawingContext.DrawImage(imgP3, new Rect(0, tileHeight, tileWidth * 4, tileHeight));
+                            if (imgPl != null) drawingContext.DrawImage(imgPl, new Rect(tileWidth * 4, tileHeight, tileWidth, tileHeight));
                         }
 
                         // The canvas is five tiles wide and two tiles high, at 96 DPI, so tile
